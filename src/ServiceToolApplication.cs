@@ -1234,7 +1234,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
             var assembly = Assembly.GetExecutingAssembly();
             if (assembly.Location != null)
             {
-                return assembly.Location.Replace(@"\Nokia.CareSuite.ServiceToolApplicationUI.dll", string.Empty) + @"\usergroupsconfiguration.cfg";
+                return assembly.Location.Replace(Path.DirectorySeparatorChar + "Nokia.CareSuite.ServiceToolApplicationUI.dll", string.Empty) + Path.DirectorySeparatorChar + "usergroupsconfiguration.cfg";
             }
             return String.Empty;
         }

@@ -28,7 +28,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
     using Nokia.CareSuite.ServiceToolFramework.FeatureConfiguration;
     using Nokia.CareSuite.ServiceToolFramework.UserCredentialManagement;
     using Nokia.CareSuite.WinForms.Forms;
-    using Nokia.CareSuite.WinForms.Forms.UserInteractionDialog;
+    using static Nokia.CareSuite.WinForms.Forms.UserInteractionDialog;
     using Nokia.CareSuite.WinForms.Model;
     using Nokia.RD.PlugIn;
 

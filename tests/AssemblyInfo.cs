@@ -1,0 +1,4 @@
+using Xunit;
+
+// The tests drive one set of windows at a time on the runner's thread.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]

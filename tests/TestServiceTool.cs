@@ -1,0 +1,138 @@
+namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
+{
+    using System;
+    using System.Collections.ObjectModel;
+    using System.IO;
+    using System.Reflection;
+    using System.Windows.Forms;
+    using Nokia.CareSuite.DeviceSupportAccess;
+    using Nokia.CareSuite.Framework;
+    using Nokia.CareSuite.Framework.Preferences;
+
+    /// <summary>
+    /// The service tool as its start builds it. Run starts it on the test's thread, runs the test's
+    /// code once the main window is up, then closes the window and ends the application.
+    /// </summary>
+    internal class TestServiceTool : ServiceToolApplication
+    {
+        internal static readonly string Folder = AppDomain.CurrentDomain.BaseDirectory;
+
+        internal Func<bool> LoginRequired { get; set; }
+
+        internal Func<bool> UpdatesAvailable { get; set; }
+
+        internal ServiceToolMainframe Mainframe
+        {
+            get { return (ServiceToolMainframe)this.ApplicationContext.Mainframe; }
+        }
+
+        internal ServiceToolMainframeController Controller
+        {
+            get { return this.Mainframe.MainframeController; }
+        }
+
+        internal ApplicationCore Core
+        {
+            get { return this.ApplicationContext.ApplicationCore; }
+        }
+
+        /// <summary>
+        /// Writes the device list and starts from the default preferences.
+        /// </summary>
+        internal static void Prepare(string devices)
+        {
+            File.WriteAllText(Path.Combine(Folder, "devices.txt"), devices);
+            string preferences = Path.Combine(Folder, "Preferences");
+            if (Directory.Exists(preferences))
+            {
+                Directory.Delete(preferences, true);
+            }
+        }
+
+        internal static void Run(string devices, Action<TestServiceTool> whileRunning)
+        {
+            Prepare(devices);
+            new TestServiceTool().RunWith(whileRunning, new string[0]);
+        }
+
+        internal T Service<T>() where T : class
+        {
+            return this.Core.ServiceManager.GetService<T>();
+        }
+
+        internal int RunWith(Action<TestServiceTool> whileRunning, string[] args)
+        {
+            Exception failure = null;
+            bool done = false;
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += (sender, e) =>
+            {
+                if (done || this.ApplicationContext == null || this.ApplicationContext.Mainframe == null || !this.ApplicationContext.Mainframe.Visible)
+                {
+                    return;
+                }
+
+                done = true;
+                try
+                {
+                    whileRunning(this);
+                }
+                catch (Exception ex)
+                {
+                    failure = ex;
+                }
+                finally
+                {
+                    Application.Exit();
+                }
+            };
+            timer.Start();
+            try
+            {
+                return this.Start(args);
+            }
+            finally
+            {
+                timer.Dispose();
+                this.OnApplicationExit(this, EventArgs.Empty);
+                if (failure != null)
+                {
+                    throw new TargetInvocationException(failure);
+                }
+            }
+        }
+
+        protected override CareSuitePreferencesAttribute[] GetApplicationPreferenceEditors()
+        {
+            return new[] { new CareSuitePreferencesAttribute("Logs", "DiagnosticLogPreferences", "CommonLogs") };
+        }
+
+        protected override void SetDeviceSupportAccessors(out ReadOnlyCollection<IDeviceSupportAccessor> deviceSupportAccessors)
+        {
+            deviceSupportAccessors = new ReadOnlyCollection<IDeviceSupportAccessor>(new IDeviceSupportAccessor[] { new DeviceSupportAccessor("Test phones", Path.Combine(Folder, "supportedproducts.txt")) });
+        }
+
+        protected override void SetMainframeResources(Nokia.CareSuite.ApplicationUI.Mainframe mainframe)
+        {
+            base.SetMainframeResources(mainframe);
+            ServiceToolMainframe serviceToolMainframe = (ServiceToolMainframe)mainframe;
+            serviceToolMainframe.WelcomeScreenTitle = "Welcome";
+            serviceToolMainframe.ShowSupportedDevicesDialogDelegate = () => this.SupportedProductsShown++;
+            serviceToolMainframe.ManualPhoneRecoveryAvailable = true;
+            serviceToolMainframe.ManualPhoneRecoveryGuideMenuItemVisible = true;
+            serviceToolMainframe.TroubleShootingMenuItemVisible = true;
+        }
+
+        internal int SupportedProductsShown { get; private set; }
+
+        protected override bool IsLoginRequired()
+        {
+            return this.LoginRequired != null && this.LoginRequired();
+        }
+
+        protected override bool CheckForUpdates()
+        {
+            return this.UpdatesAvailable != null && this.UpdatesAvailable();
+        }
+    }
+}
