@@ -947,6 +947,8 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
             {
                 ExecutionTimeStopWatch.PrintElapsedExecutionTime("DeviceDetectionFromStartToFinish", "NavigationPanelController received a DeviceReady event.");
                 this.FireDeviceReady(e);
+                // A ready device can be used, so features waiting for it are told.
+                this.FireDeviceActivated(e);
             }
             catch (Exception ex)
             {

@@ -737,14 +737,15 @@
                         }
 
                         /// <summary>
-                        /// The network control is disabled whatever value is passed.
+                        /// The preferences and phone recovery items and the network control follow
+                        /// the value passed.
                         /// </summary>
                         private void EnableMenus(bool enable)
                         {
                             this.preferencesToolStripMenuItem.Enabled = enable;
                             this.phoneRecoveryToolStripMenuItem.Enabled = enable;
 
-                            this.ncsNetworkNotificationControl.Enabled = false;
+                            this.ncsNetworkNotificationControl.Enabled = enable;
                         }
 
                         /// <summary>
@@ -1246,8 +1247,7 @@
 
                         /// <summary>
                         /// When disabled steps are not to be shown, the text is cleared and the
-                        /// separator hidden. The enabled branch never sets the separator visible
-                        /// again, so it stays hidden once a call has taken the hidden path.
+                        /// separator hidden; otherwise the separator is shown with the text.
                         /// </summary>
                         private void ShowSelfTestMode()
                         {
@@ -1267,6 +1267,7 @@
                             }
 
                             this.toolStripStatusAutomaticSelfTestMode.Text = statusInText;
+                            this.statusBarSeparator.Visible = true;
                         }
 
                         /// <summary>

@@ -195,14 +195,13 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
         /// <exception cref="InvalidOperationException">Thrown when application operation manager is null</exception>
         internal ApplicationOperatingMode GetApplicationOperatingMode()
         {
-            // Only fails when the manager is missing; otherwise the result is always Standalone,
-            // whatever mode the manager currently holds.
+            // Only fails when the manager is missing; otherwise the manager's current mode is returned.
             if (this.applicationOperatingModeManager == null)
             {
                 throw new InvalidOperationException(Resources.InvalidOperationException_GetNetworkOperatingMode);
             }
 
-            return ApplicationOperatingMode.Standalone;
+            return this.applicationOperatingModeManager.CurrentApplicationOperatingMode;
         }
 
         /// <summary>
@@ -1162,7 +1161,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
 
         private void OnDeviceManagerDeviceReady(object sender, DeviceEventArgs e)
         {
-            string whiteBoardString = string.Format(CultureInfo.CurrentCulture, Resources.OnDeviceDetectionCompleted_OnConnection, e.Device.Connection.Name);
+            string whiteBoardString = string.Format(CultureInfo.CurrentCulture, Resources.OnDeviceDetectionCompleted_OnConnection, e.Device.Connection.Name, e.Device.Connection.Id);
             Image whiteBoardImage = Resources.newdevice;
             StatusNotification newDeviceNotification = new StatusNotification(TimeSpan.FromSeconds(5), new object[] { whiteBoardString, whiteBoardImage });
             this.statusNotificationManager.SetStatusNotification(newDeviceNotification, e.Device);
@@ -1178,7 +1177,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
 
         private void OnDeviceManagerDevicePredetected(object sender, DeviceEventArgs e)
         {
-            string whiteBoardString = string.Format(CultureInfo.CurrentCulture, Resources.OnDeviceDetectionProgress_OnConnection, e.Device.Connection.Name);
+            string whiteBoardString = string.Format(CultureInfo.CurrentCulture, Resources.OnDeviceDetectionProgress_OnConnection, e.Device.Connection.Name, e.Device.Connection.Id);
             Image whiteBoardImage = Resources.ProgressWheelAnimated16x16Light;
             StatusNotification newDeviceNotification = new StatusNotification(new object[] { whiteBoardString, whiteBoardImage });
             this.statusNotificationManager.SetStatusNotification(newDeviceNotification, e.Device);

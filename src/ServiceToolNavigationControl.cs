@@ -249,10 +249,8 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
                         var listItem = item.Tag as ProductSelectionListItem;
                         if (listItem.Device != null)
                         {
-                            // Each iteration overwrites the flag, so only the last item that has a
-                            // device decides whether detection counts as ongoing; busy states of
-                            // earlier items are lost.
-                            detecting = this.IsDeviceBusy(listItem);
+                            // Any item whose device is busy makes detection count as ongoing.
+                            detecting = detecting || this.IsDeviceBusy(listItem);
                         }
                     }
                 }

@@ -590,9 +590,12 @@ namespace Nokia.CareSuite.Connectivity
             this.ServiceState = ServiceState.Stopped;
         }
 
+        /// <summary>
+        /// Raises a manager event; a disposed manager raises none.
+        /// </summary>
         internal void Raise<T>(EventHandler<T> handler, T args) where T : EventArgs
         {
-            if (handler != null)
+            if (handler != null && this.ServiceState != ServiceState.Stopped)
             {
                 handler(this, args);
             }
@@ -643,7 +646,7 @@ namespace Nokia.CareSuite.Connectivity
             {
                 DetectionStep step = new DetectionStep(question);
                 EventHandler<DeviceDetectionPendingUserInteractionEventArgs> handler = this.DeviceDetectionPendingUserInteraction;
-                if (handler != null)
+                if (handler != null && this.ServiceState != ServiceState.Stopped)
                 {
                     handler(device.DevicePipeline, new DeviceDetectionPendingUserInteractionEventArgs(step));
                     step.WaitForUserInteraction();

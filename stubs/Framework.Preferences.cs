@@ -282,7 +282,8 @@ namespace Nokia.CareSuite.Framework.Preferences
     }
 
     /// <summary>
-    /// The registered preference pages: the application's first, then the plug-ins'.
+    /// The registered preference pages: the application's first, then the plug-ins'. A page is
+    /// registered once per title.
     /// </summary>
     public static class PreferenceEditViewInstantiator
     {
@@ -306,7 +307,7 @@ namespace Nokia.CareSuite.Framework.Preferences
         {
             lock (Pages)
             {
-                if (!Pages.Contains(attribute))
+                if (!Pages.Exists(page => page.Title == attribute.Title))
                 {
                     Pages.Add(attribute);
                 }
@@ -317,7 +318,7 @@ namespace Nokia.CareSuite.Framework.Preferences
         {
             lock (Pages)
             {
-                if (!Pages.Contains(attribute))
+                if (!Pages.Exists(page => page.Title == attribute.Title))
                 {
                     Pages.Insert(applicationPageCount++, attribute);
                 }

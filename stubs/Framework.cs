@@ -377,7 +377,8 @@ namespace Nokia.CareSuite.Framework.Diagnostics
     }
 
     /// <summary>
-    /// Reports unexpected exceptions: each is traced and shown to the user.
+    /// Reports unexpected exceptions: each is traced and, while the application has a window,
+    /// shown to the user on that window's thread.
     /// </summary>
     public class ExceptionService
     {
@@ -385,6 +386,11 @@ namespace Nokia.CareSuite.Framework.Diagnostics
         {
             CareSuiteTracer<ExceptionService>.WriteError(exception, "Reported by " + source + ".");
             Form owner = Application.OpenForms.Count > 0 ? Application.OpenForms[0] : null;
+            if (owner == null || owner.IsDisposed)
+            {
+                return;
+            }
+
             Action show = () =>
             {
                 using (ExceptionDialog dialog = new ExceptionDialog("Error", exception.Message, exception))
@@ -392,7 +398,7 @@ namespace Nokia.CareSuite.Framework.Diagnostics
                     dialog.ShowDialog(owner);
                 }
             };
-            if (owner != null && owner.InvokeRequired)
+            if (owner.InvokeRequired)
             {
                 owner.BeginInvoke(show);
             }
@@ -547,7 +553,7 @@ namespace Nokia.CareSuite.Framework.StatusNotificationManagement
     /// <summary>
     /// Keeps one notice per key and shows the latest; timed notices clear themselves.
     /// </summary>
-    public class StatusNotificationManager
+    public class StatusNotificationManager : IDisposable
     {
         private readonly object lockObject = new object();
         private object currentKey;
@@ -591,6 +597,18 @@ namespace Nokia.CareSuite.Framework.StatusNotificationManagement
             }
 
             this.Clear(shown);
+        }
+
+        public void Dispose()
+        {
+            lock (this.lockObject)
+            {
+                if (this.clearTimer != null)
+                {
+                    this.clearTimer.Dispose();
+                    this.clearTimer = null;
+                }
+            }
         }
 
         private void Clear(StatusNotification notification)

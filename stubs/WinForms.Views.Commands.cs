@@ -92,7 +92,7 @@ namespace Nokia.CareSuite.WinForms.Views
                 }
             }
 
-            CommandRepository.UpdateCommands();
+            this.UpdateCommand();
         }
 
         public void AddHandler(CommandHandler handler)

@@ -1,19 +1,16 @@
 namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
 {
     using System;
-    using System.Collections.ObjectModel;
     using System.IO;
     using System.Reflection;
     using System.Windows.Forms;
-    using Nokia.CareSuite.DeviceSupportAccess;
     using Nokia.CareSuite.Framework;
-    using Nokia.CareSuite.Framework.Preferences;
 
     /// <summary>
-    /// The service tool as its start builds it. Run starts it on the test's thread, runs the test's
+    /// The service tool of the start, with the hooks a concrete tool overrides open to the test. Run starts it on the test's thread, runs the test's
     /// code once the main window is up, then closes the window and ends the application.
     /// </summary>
-    internal class TestServiceTool : ServiceToolApplication
+    internal class TestServiceTool : global::ServiceTool.ServiceTool
     {
         internal static readonly string Folder = AppDomain.CurrentDomain.BaseDirectory;
 
@@ -101,29 +98,6 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
                 }
             }
         }
-
-        protected override CareSuitePreferencesAttribute[] GetApplicationPreferenceEditors()
-        {
-            return new[] { new CareSuitePreferencesAttribute("Logs", "DiagnosticLogPreferences", "CommonLogs") };
-        }
-
-        protected override void SetDeviceSupportAccessors(out ReadOnlyCollection<IDeviceSupportAccessor> deviceSupportAccessors)
-        {
-            deviceSupportAccessors = new ReadOnlyCollection<IDeviceSupportAccessor>(new IDeviceSupportAccessor[] { new DeviceSupportAccessor("Test phones", Path.Combine(Folder, "supportedproducts.txt")) });
-        }
-
-        protected override void SetMainframeResources(Nokia.CareSuite.ApplicationUI.Mainframe mainframe)
-        {
-            base.SetMainframeResources(mainframe);
-            ServiceToolMainframe serviceToolMainframe = (ServiceToolMainframe)mainframe;
-            serviceToolMainframe.WelcomeScreenTitle = "Welcome";
-            serviceToolMainframe.ShowSupportedDevicesDialogDelegate = () => this.SupportedProductsShown++;
-            serviceToolMainframe.ManualPhoneRecoveryAvailable = true;
-            serviceToolMainframe.ManualPhoneRecoveryGuideMenuItemVisible = true;
-            serviceToolMainframe.TroubleShootingMenuItemVisible = true;
-        }
-
-        internal int SupportedProductsShown { get; private set; }
 
         protected override bool IsLoginRequired()
         {

@@ -27,7 +27,8 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
         }
 
         /// <summary>
-        /// Handles messages until the condition holds; false after the timeout.
+        /// Handles messages, and then the idle time, as the message loop does, until the
+        /// condition holds; false after the timeout.
         /// </summary>
         internal static bool WaitFor(Func<bool> condition, int milliseconds = 5000)
         {
@@ -40,6 +41,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
                 }
 
                 Application.DoEvents();
+                Application.RaiseIdle(EventArgs.Empty);
                 Thread.Sleep(10);
             }
 
@@ -74,6 +76,11 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
             }
 
             return seen;
+        }
+
+        internal static ToolStripMenuItem Menu(ServiceToolMainframe mainframe, string name)
+        {
+            return Field<ToolStripMenuItem>(mainframe, name);
         }
 
         /// <summary>
