@@ -50,12 +50,15 @@ namespace Nokia.CareSuite.WinForms.Views
     }
 
     /// <summary>
-    /// A named command. Its triggers run it, and UpdateCommand shows its state on them.
+    /// A named command. Its triggers run it. A trigger is enabled when it is added if the command
+    /// can run; afterwards UpdateCommand changes the triggers only when that changes, so an owner
+    /// may enable or disable a trigger in between.
     /// </summary>
     public class Command : ICommand
     {
         private readonly List<CommandHandler> handlers = new List<CommandHandler>();
         private readonly bool controlsTriggerEnabledState;
+        private bool canExecute;
 
         public Command(string commandId)
             : this(commandId, true)
@@ -103,15 +106,26 @@ namespace Nokia.CareSuite.WinForms.Views
 
         public virtual void UpdateCommand()
         {
-            if (!this.controlsTriggerEnabledState)
+            bool enabled = this.CanExecute();
+            if (!this.controlsTriggerEnabledState || enabled == this.canExecute)
             {
                 return;
             }
 
-            bool enabled = this.CanExecute();
+            this.canExecute = enabled;
             foreach (CommandTrigger trigger in this.CommandTriggers)
             {
                 trigger.Enabled = enabled;
+            }
+        }
+
+        internal void Bind(CommandTrigger trigger)
+        {
+            trigger.Command = this;
+            this.UpdateCommand();
+            if (this.controlsTriggerEnabledState)
+            {
+                trigger.Enabled = this.canExecute;
             }
         }
     }
@@ -131,8 +145,7 @@ namespace Nokia.CareSuite.WinForms.Views
         protected override void InsertItem(int index, CommandTrigger item)
         {
             base.InsertItem(index, item);
-            item.Command = this.command;
-            this.command.UpdateCommand();
+            this.command.Bind(item);
         }
     }
 

@@ -4,6 +4,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
     using System.IO;
     using System.Reflection;
     using System.Windows.Forms;
+    using Nokia.CareSuite.Connectivity;
     using Nokia.CareSuite.Framework;
 
     /// <summary>
@@ -33,10 +34,16 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
             get { return this.ApplicationContext.ApplicationCore; }
         }
 
+        internal DeviceListDeviceManager Devices
+        {
+            get { return (DeviceListDeviceManager)this.Service<IDeviceManager>(); }
+        }
+
         /// <summary>
-        /// Writes the device list and starts from the default preferences.
+        /// Writes the device list and starts from the default preferences, with the stored values
+        /// given as "name=value".
         /// </summary>
-        internal static void Prepare(string devices)
+        internal static void Prepare(string devices, params string[] storedPreferences)
         {
             File.WriteAllText(Path.Combine(Folder, "devices.txt"), devices);
             string preferences = Path.Combine(Folder, "Preferences");
@@ -44,12 +51,28 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
             {
                 Directory.Delete(preferences, true);
             }
+
+            Directory.CreateDirectory(preferences);
+            File.WriteAllText(Path.Combine(preferences, "ApplicationPreferences.xml"), "<Preferences>" + string.Concat(Array.ConvertAll(storedPreferences, stored =>
+            {
+                string[] pair = stored.Split(new[] { '=' }, 2);
+                return "<Preference name=\"" + pair[0] + "\" value=\"" + pair[1] + "\" />";
+            })) + "</Preferences>");
         }
 
-        internal static void Run(string devices, Action<TestServiceTool> whileRunning)
+        internal static void Run(string devices, Action<TestServiceTool> whileRunning, params string[] storedPreferences)
         {
-            Prepare(devices);
+            Prepare(devices, storedPreferences);
             new TestServiceTool().RunWith(whileRunning, new string[0]);
+        }
+
+        /// <summary>
+        /// Changes the device list while the tool runs, as a user editing the file would.
+        /// </summary>
+        internal void ChangeDevices(string devices)
+        {
+            File.WriteAllText(Path.Combine(Folder, "devices.txt"), devices);
+            this.Devices.Rescan(true);
         }
 
         internal T Service<T>() where T : class

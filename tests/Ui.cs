@@ -49,7 +49,8 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
         }
 
         /// <summary>
-        /// Runs the code that opens a modal dialog of type T and answers the dialog; returns it.
+        /// Runs the code that opens a modal dialog of type T, at once or later, and answers the
+        /// dialog; returns it, or null when none opened within five seconds.
         /// </summary>
         internal static T Answer<T>(Action open, Action<T> answer) where T : Form
         {
@@ -69,6 +70,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
             try
             {
                 open();
+                WaitFor(() => seen != null);
             }
             finally
             {
