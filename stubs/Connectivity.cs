@@ -656,6 +656,7 @@ namespace Nokia.CareSuite.Connectivity
             if (spec.Get("detection") == DeviceDetectionStatus.UnableToIdentify.ToString())
             {
                 device.SetDetection(DeviceDetectionStatus.UnableToIdentify);
+                device.SetState(DeviceState.Inactive);
                 this.Raise(this.DeviceIdentifyingFailed, new DeviceExceptionEventArgs(device, new InvalidOperationException("The device on " + device.Connection.Name + " cannot be identified.")));
                 return;
             }
@@ -664,6 +665,7 @@ namespace Nokia.CareSuite.Connectivity
             this.Raise(this.DeviceIdentified, args);
             if (this.accessors != null && this.accessors.FindAccessor(spec.Get("device")) == null)
             {
+                device.SetState(DeviceState.Inactive);
                 this.Raise(this.DeviceInitializationFailed, new DeviceExceptionEventArgs(device, new SupportProviderLoadException("No device support covers " + spec.Get("device") + ".", null)));
                 return;
             }

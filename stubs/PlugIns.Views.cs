@@ -100,16 +100,39 @@ namespace Nokia.CareSuite.PlugIns.ProductInformation
     using Nokia.CareSuite.Framework;
 
     /// <summary>
-    /// Shows the selected device's product information.
+    /// Shows the selected device's product information, updated as the device is identified.
     /// </summary>
     public class ProductInformationUI : DeviceTextView, IDeviceConsumer
     {
+        private IDevice device;
+
         public ProductInformationUI()
             : base("Product Information")
         {
         }
 
-        public void SetDevice(IDevice device)
+        public void SetDevice(IDevice selected)
+        {
+            if (this.device != null)
+            {
+                this.device.DetectionStatusChanged -= this.OnDetectionStatusChanged;
+            }
+
+            this.device = selected;
+            if (selected != null)
+            {
+                selected.DetectionStatusChanged += this.OnDetectionStatusChanged;
+            }
+
+            this.ShowDevice(selected);
+        }
+
+        private void OnDetectionStatusChanged(object sender, DeviceDetectionStatusChangedEventArgs e)
+        {
+            this.ShowDevice((IDevice)sender);
+        }
+
+        private void ShowDevice(IDevice device)
         {
             string text = device == null
                 ? "No device selected."
@@ -207,9 +230,10 @@ namespace Nokia.CareSuite.PlugIns.DeviceDetection
     }
 
     /// <summary>
-    /// Shows which device is being detected and how far detection is.
+    /// Shows which device is being detected and how far detection is; the device it is given
+    /// goes to its controller.
     /// </summary>
-    public class DetectionScreen : DeviceTextView
+    public class DetectionScreen : DeviceTextView, IDeviceConsumer
     {
         private readonly DetectionScreenController controller;
 
@@ -220,12 +244,28 @@ namespace Nokia.CareSuite.PlugIns.DeviceDetection
             controller.DeviceChanged += (sender, e) => this.ShowDevice();
         }
 
+        public void SetDevice(IDevice device)
+        {
+            this.controller.SetDevice(device);
+        }
+
         private void ShowDevice()
         {
             IDevice device = this.controller.Device;
-            string text = device == null
-                ? "No device selected."
-                : string.Format("Detecting the device on {0}: {1}", device.Connection.Name, device.DetectionStatus);
+            string text;
+            if (device == null)
+            {
+                text = "No device selected.";
+            }
+            else if (device.DetectionStatus == DeviceDetectionStatus.Success)
+            {
+                text = string.Format("The device {0} on {1} is ready.", device.Information.TypeDesignator, device.Connection.Name);
+            }
+            else
+            {
+                text = string.Format("Detecting the device on {0}: {1}", device.Connection.Name, device.DetectionStatus);
+            }
+
             this.OnUiThread(() => this.Display.Text = text);
         }
     }

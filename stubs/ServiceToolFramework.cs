@@ -66,10 +66,11 @@ namespace Nokia.CareSuite.ServiceToolFramework
                 services.AddService(new ExceptionService());
                 services.AddService(new ApplicationOperatingModeManager(preferences));
                 services.AddService(new UserCredentialManager());
-                services.AddService(new DeviceSupportAccessorProvider());
+                DeviceSupportAccessorProvider accessors = new DeviceSupportAccessorProvider();
+                services.AddService(accessors);
                 services.AddService(new FeatureSwitchingService());
                 services.AddService(new StatusNotificationManager());
-                services.AddService<IFeatureActivationPolicy>(new DeviceFeatureActivationPolicy());
+                services.AddService<IFeatureActivationPolicy>(new DeviceFeatureActivationPolicy(accessors));
                 services.AddService(new ApplicationExtensionPointService());
                 this.ApplicationCore = core;
                 this.ApplicationCoreLoadingStatus = ServiceToolApplicationCoreLoadStatus.Success;
@@ -241,6 +242,7 @@ namespace Nokia.CareSuite.ServiceToolFramework.FeatureConfiguration
     using System;
     using System.Collections.Generic;
     using Nokia.CareSuite.Connectivity;
+    using Nokia.CareSuite.DeviceSupportAccess;
     using Nokia.CareSuite.Framework.Model;
     using Nokia.RD.PlugIn;
 
@@ -275,16 +277,24 @@ namespace Nokia.CareSuite.ServiceToolFramework.FeatureConfiguration
     }
 
     /// <summary>
-    /// Stand-in policy: an identified stand-in device allows the features its line of the device
-    /// list file names (every feature when it names none).
+    /// Stand-in policy: an identified stand-in device of a supported product allows the features
+    /// its line of the device list file names (every feature when it names none).
     /// </summary>
     public class DeviceFeatureActivationPolicy : IFeatureActivationPolicy
     {
+        private readonly DeviceSupportAccessorProvider accessors;
+
+        public DeviceFeatureActivationPolicy(DeviceSupportAccessorProvider accessors)
+        {
+            this.accessors = accessors;
+        }
+
         public bool IsActive(string featureName, string plugInTypeFullName, IDevice device)
         {
             Device standInDevice = device as Device;
             return standInDevice != null
                 && (standInDevice.DetectionStatus == DeviceDetectionStatus.Detected || standInDevice.DetectionStatus == DeviceDetectionStatus.Success)
+                && this.accessors.FindAccessor(standInDevice.TypeDesignator) != null
                 && standInDevice.AllowsFeature(featureName);
         }
     }

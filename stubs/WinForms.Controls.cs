@@ -232,7 +232,7 @@ namespace Nokia.CareSuite.WinForms.Controls
                 TextRenderer.DrawText(e.Graphics, item.ToString(), e.Font, e.Bounds, e.ForeColor, TextFormatFlags.Left | TextFormatFlags.VerticalCenter);
                 if (this.itemsWithSeparator.Contains(item) && (e.State & DrawItemState.ComboBoxEdit) == 0)
                 {
-                    e.Graphics.DrawLine(SystemPens.GrayText, e.Bounds.Left, e.Bounds.Bottom - 1, e.Bounds.Right, e.Bounds.Bottom - 1);
+                    e.Graphics.DrawLine(Pens.DimGray, e.Bounds.Left, e.Bounds.Bottom - 1, e.Bounds.Right, e.Bounds.Bottom - 1);
                 }
             }
 
