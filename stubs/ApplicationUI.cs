@@ -536,10 +536,6 @@ namespace Nokia.CareSuite.ApplicationUI
             {
                 return Assembly.LoadFrom(file).GetTypes();
             }
-            catch (BadImageFormatException)
-            {
-                return new Type[0];
-            }
             catch (ReflectionTypeLoadException ex)
             {
                 return ex.Types;

@@ -627,11 +627,22 @@ namespace Nokia.CareSuite.Connectivity
         }
 
         /// <summary>
-        /// Detects a device step by step on its own thread, as its pipeline would.
+        /// Detects a device step by step on its own thread, as its pipeline would; what fails
+        /// there goes to the device error reporter.
         /// </summary>
         internal void Detect(Device device, DeviceLine spec)
         {
-            new Thread(() => this.RunDetection(device, spec)) { IsBackground = true, Name = "Detect " + device.Connection.Name }.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    this.RunDetection(device, spec);
+                }
+                catch (Exception ex)
+                {
+                    DeviceErrorReporter.Instance().ReportException(this, ex);
+                }
+            }) { IsBackground = true, Name = "Detect " + device.Connection.Name }.Start();
         }
 
         private void RunDetection(Device device, DeviceLine spec)

@@ -149,11 +149,25 @@ namespace Nokia.CareSuite.ServiceToolFramework.ApplicationOperatingModeManagemen
         public ApplicationOperatingMode ApplicationOperatingMode { get; private set; }
     }
 
+    /// <summary>
+    /// The network is available while an interface other than a loopback or tunnel is up.
+    /// </summary>
     public static class NetworkStatusChecker
     {
         public static bool IsNetworkAvailable
         {
-            get { return NetworkInterface.GetIsNetworkAvailable(); }
+            get
+            {
+                foreach (NetworkInterface networkInterface in NetworkInterface.GetAllNetworkInterfaces())
+                {
+                    if (networkInterface.OperationalStatus == OperationalStatus.Up && networkInterface.NetworkInterfaceType != NetworkInterfaceType.Loopback && networkInterface.NetworkInterfaceType != NetworkInterfaceType.Tunnel)
+                    {
+                        return true;
+                    }
+                }
+
+                return false;
+            }
         }
 
         public static bool GetNetworkStatus()
@@ -177,7 +191,7 @@ namespace Nokia.CareSuite.ServiceToolFramework.ApplicationOperatingModeManagemen
             this.CurrentNetworkOperatingMode = NetworkStatusChecker.IsNetworkAvailable ? NetworkOperatingMode.NetworkReachable : NetworkOperatingMode.NetworkUnreachable;
             NetworkChange.NetworkAvailabilityChanged += (sender, e) =>
             {
-                this.CurrentNetworkOperatingMode = e.IsAvailable ? NetworkOperatingMode.NetworkReachable : NetworkOperatingMode.NetworkUnreachable;
+                this.CurrentNetworkOperatingMode = NetworkStatusChecker.IsNetworkAvailable ? NetworkOperatingMode.NetworkReachable : NetworkOperatingMode.NetworkUnreachable;
                 EventHandler handler = this.NetworkOperatingModeChanged;
                 if (handler != null)
                 {

@@ -409,8 +409,12 @@ namespace Nokia.CareSuite.WinForms.Forms
             return this.ShowDialog(null);
         }
 
+        /// <summary>
+        /// Shows the dialog, again after an earlier answer, and returns what the user entered.
+        /// </summary>
         public new LoginInfo ShowDialog(IWin32Window owner)
         {
+            this.DialogResult = DialogResult.None;
             base.ShowDialog(owner);
             ProxySettings proxy = this.proxyShown ? new ProxySettings(this.proxyAddress.Text) : null;
             return new LoginInfo(this.userName.Text, this.password.Text, this.SelectedServerConfiguration, proxy);

@@ -1,15 +1,22 @@
 namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
 {
     using System;
+    using System.Collections.Generic;
+    using System.Collections.ObjectModel;
     using System.IO;
+    using System.Linq;
     using System.Reflection;
     using System.Windows.Forms;
+    using System.Xml;
     using Nokia.CareSuite.Connectivity;
+    using Nokia.CareSuite.DeviceSupportAccess;
     using Nokia.CareSuite.Framework;
+    using Nokia.CareSuite.ServiceToolFramework.UserCredentialManagement;
 
     /// <summary>
-    /// The service tool of the start, with the hooks a concrete tool overrides open to the test. Run starts it on the test's thread, runs the test's
-    /// code once the main window is up, then closes the window and ends the application.
+    /// The service tool of the start, with the hooks a concrete tool overrides open to the test.
+    /// Run starts it on the test's thread, runs the test's code once the main window is up, then
+    /// ends the application.
     /// </summary>
     internal class TestServiceTool : global::ServiceTool.ServiceTool
     {
@@ -18,6 +25,28 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
         internal Func<bool> LoginRequired { get; set; }
 
         internal Func<bool> UpdatesAvailable { get; set; }
+
+        internal Func<bool> PreviousInstance { get; set; }
+
+        internal bool LogInFromCookie { get; set; }
+
+        internal bool WithoutDeviceSupport { get; set; }
+
+        internal XmlDocument BrokenDefaults { get; set; }
+
+        /// <summary>
+        /// Answers each modal dialog shown before the main window.
+        /// </summary>
+        internal Action<Form> AnswerStartDialog { get; set; }
+
+        internal List<Form> StartDialogs { get; private set; } = new List<Form>();
+
+        internal bool MainWindowShown { get; private set; }
+
+        internal new string UpdateVersion
+        {
+            get { return base.UpdateVersion; }
+        }
 
         internal ServiceToolMainframe Mainframe
         {
@@ -41,7 +70,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
 
         /// <summary>
         /// Writes the device list and starts from the default preferences, with the stored values
-        /// given as "name=value".
+        /// given as "name=value", and with no one signed in.
         /// </summary>
         internal static void Prepare(string devices, params string[] storedPreferences)
         {
@@ -58,12 +87,14 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
                 string[] pair = stored.Split(new[] { '=' }, 2);
                 return "<Preference name=\"" + pair[0] + "\" value=\"" + pair[1] + "\" />";
             })) + "</Preferences>");
+            typeof(UserCredentialManager).GetProperty("CurrentUserCredential").SetValue(null, null);
+            typeof(UserCredentialManager).GetProperty("IsOnline").SetValue(null, false);
         }
 
         internal static void Run(string devices, Action<TestServiceTool> whileRunning, params string[] storedPreferences)
         {
             Prepare(devices, storedPreferences);
-            new TestServiceTool().RunWith(whileRunning, new string[0]);
+            new TestServiceTool().RunWith(whileRunning);
         }
 
         /// <summary>
@@ -80,19 +111,37 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
             return this.Core.ServiceManager.GetService<T>();
         }
 
-        internal int RunWith(Action<TestServiceTool> whileRunning, string[] args)
+        internal int RunWith(Action<TestServiceTool> whileRunning, params string[] args)
         {
             Exception failure = null;
-            bool done = false;
-            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
+            Timer timer = new Timer { Interval = 50 };
             timer.Tick += (sender, e) =>
             {
-                if (done || this.ApplicationContext == null || this.ApplicationContext.Mainframe == null || !this.ApplicationContext.Mainframe.Visible)
+                // Showing a dialog clears its result, so a dialog without one waits for an answer.
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.Visible && form.Modal && form.DialogResult == DialogResult.None);
+                if (dialog != null && !this.MainWindowShown && this.AnswerStartDialog != null)
+                {
+                    this.StartDialogs.Add(dialog);
+                    try
+                    {
+                        this.AnswerStartDialog(dialog);
+                    }
+                    catch (Exception ex)
+                    {
+                        failure = ex;
+                        this.AnswerStartDialog = shown => shown.Close();
+                        dialog.Close();
+                    }
+
+                    return;
+                }
+
+                if (this.MainWindowShown || this.ApplicationContext == null || this.ApplicationContext.Mainframe == null || !this.ApplicationContext.Mainframe.Visible)
                 {
                     return;
                 }
 
-                done = true;
+                this.MainWindowShown = true;
                 try
                 {
                     whileRunning(this);
@@ -114,7 +163,16 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
             finally
             {
                 timer.Dispose();
-                this.OnApplicationExit(this, EventArgs.Empty);
+                if (this.ApplicationContext != null)
+                {
+                    this.OnApplicationExit(this, EventArgs.Empty);
+                }
+
+                foreach (Form left in Application.OpenForms.Cast<Form>().ToList())
+                {
+                    left.Dispose();
+                }
+
                 if (failure != null)
                 {
                     throw new TargetInvocationException(failure);
@@ -130,6 +188,45 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
         protected override bool CheckForUpdates()
         {
             return this.UpdatesAvailable != null && this.UpdatesAvailable();
+        }
+
+        protected override bool CheckForPreviousInstance()
+        {
+            return this.PreviousInstance != null && this.PreviousInstance();
+        }
+
+        protected override void Login()
+        {
+            if (this.LogInFromCookie)
+            {
+                this.LoginFromCookie(false);
+            }
+            else
+            {
+                base.Login();
+            }
+        }
+
+        protected override XmlDocument LoadDefaultPreferences()
+        {
+            return this.BrokenDefaults ?? base.LoadDefaultPreferences();
+        }
+
+        protected override void SetDeviceSupportAccessors(out ReadOnlyCollection<IDeviceSupportAccessor> deviceSupportAccessors)
+        {
+            base.SetDeviceSupportAccessors(out deviceSupportAccessors);
+            if (this.WithoutDeviceSupport)
+            {
+                deviceSupportAccessors = null;
+            }
+        }
+
+        /// <summary>
+        /// Checks for an update of the application whose id its .info file gives.
+        /// </summary>
+        internal bool UpdateOfThisApplicationAvailable()
+        {
+            return this.UpdateAvailable(int.Parse(GetApplicationId()));
         }
     }
 }

@@ -49,32 +49,50 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
         }
 
         /// <summary>
-        /// Runs the code that opens a modal dialog of type T, at once or later, and answers the
-        /// dialog; returns it, or null when none opened within five seconds.
+        /// Runs the code that opens a modal dialog of type T, at once or later, and answers each
+        /// time it is shown with the next answer; returns the dialog, or null when none opened
+        /// within five seconds.
         /// </summary>
-        internal static T Answer<T>(Action open, Action<T> answer) where T : Form
+        internal static T Answer<T>(Action open, params Action<T>[] answers) where T : Form
         {
             T seen = null;
+            Exception failure = null;
+            int answered = 0;
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
             timer.Tick += (sender, e) =>
             {
-                T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(form => form.Visible && form.Modal);
-                if (dialog != null && seen == null)
+                // Showing a dialog clears its result, so a dialog without one waits for an answer.
+                T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(form => form.Visible && form.Modal && form.DialogResult == DialogResult.None);
+                if (dialog != null && answered < answers.Length)
                 {
                     seen = dialog;
-                    timer.Stop();
-                    answer(dialog);
+                    try
+                    {
+                        answers[answered++](dialog);
+                    }
+                    catch (Exception ex)
+                    {
+                        // The dialog is closed so the code that showed it goes on to the failure.
+                        failure = ex;
+                        answered = answers.Length;
+                        dialog.Close();
+                    }
                 }
             };
             timer.Start();
             try
             {
                 open();
-                WaitFor(() => seen != null);
+                WaitFor(() => answered == answers.Length);
             }
             finally
             {
                 timer.Dispose();
+            }
+
+            if (failure != null)
+            {
+                throw new TargetInvocationException(failure);
             }
 
             return seen;
