@@ -11,6 +11,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
     using Nokia.CareSuite.Connectivity;
     using Nokia.CareSuite.DeviceSupportAccess;
     using Nokia.CareSuite.Framework;
+    using Nokia.CareSuite.Framework.Diagnostics;
     using Nokia.CareSuite.ServiceToolFramework.UserCredentialManagement;
 
     /// <summary>
@@ -70,7 +71,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
 
         /// <summary>
         /// Writes the device list and starts from the default preferences, with the stored values
-        /// given as "name=value", and with no one signed in.
+        /// given as "name=value", with the diagnostic log on and no one signed in, as in a new process.
         /// </summary>
         internal static void Prepare(string devices, params string[] storedPreferences)
         {
@@ -87,6 +88,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
                 string[] pair = stored.Split(new[] { '=' }, 2);
                 return "<Preference name=\"" + pair[0] + "\" value=\"" + pair[1] + "\" />";
             })) + "</Preferences>");
+            CareSuiteTraceManager.EnableDiagnosticLogs();
             typeof(UserCredentialManager).GetProperty("CurrentUserCredential").SetValue(null, null);
             typeof(UserCredentialManager).GetProperty("IsOnline").SetValue(null, false);
         }
