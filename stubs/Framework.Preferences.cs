@@ -362,7 +362,7 @@ namespace Nokia.CareSuite.Framework.Preferences
 
         private TabPage CreatePage(CareSuitePreferencesAttribute page)
         {
-            TableLayoutPanel rows = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, AutoScroll = true };
+            TableLayoutPanel rows = new TableLayoutPanel { Dock = DockStyle.Top, AutoSize = true, ColumnCount = 2 };
             rows.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
             rows.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
             foreach (Preference preference in this.manager.Preferences)
@@ -381,7 +381,7 @@ namespace Nokia.CareSuite.Framework.Preferences
                 rows.Controls.Add(editor);
             }
 
-            TabPage tab = new TabPage(page.Title);
+            TabPage tab = new TabPage(page.Title) { AutoScroll = true };
             tab.Controls.Add(rows);
             return tab;
         }
