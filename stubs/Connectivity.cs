@@ -198,15 +198,12 @@ namespace Nokia.CareSuite.Connectivity
 
     public class DeviceStateChangedEventArgs : EventArgs
     {
-        public DeviceStateChangedEventArgs(IDevice device, DeviceState newState)
+        public DeviceStateChangedEventArgs(IDevice device)
         {
             this.Device = device;
-            this.NewState = newState;
         }
 
         public IDevice Device { get; private set; }
-
-        public DeviceState NewState { get; private set; }
     }
 
     public class DeviceDetectionStatusChangedEventArgs : EventArgs
@@ -613,7 +610,7 @@ namespace Nokia.CareSuite.Connectivity
 
         internal void RaiseStateChanged(Device device)
         {
-            this.Raise(this.DeviceStateChanged, new DeviceStateChangedEventArgs(device, device.State));
+            this.Raise(this.DeviceStateChanged, new DeviceStateChangedEventArgs(device));
         }
 
         internal IDeviceSupportAccessor FindAccessor(Device device)

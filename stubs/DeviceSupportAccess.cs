@@ -34,14 +34,11 @@ namespace Nokia.CareSuite.DeviceSupportAccess
 
     public class DeviceSupportAccessorInitializedEventArgs : EventArgs
     {
-        public DeviceSupportAccessorInitializedEventArgs(IDeviceSupportAccessor accessor, DeviceSupportAccessorState state, Exception exception)
+        public DeviceSupportAccessorInitializedEventArgs(DeviceSupportAccessorState state, Exception exception)
         {
-            this.Accessor = accessor;
             this.State = state;
             this.Exception = exception;
         }
-
-        public IDeviceSupportAccessor Accessor { get; private set; }
 
         public DeviceSupportAccessorState State { get; private set; }
 
@@ -266,12 +263,12 @@ namespace Nokia.CareSuite.DeviceSupportAccess
             try
             {
                 accessor.Initialize();
-                result = new DeviceSupportAccessorInitializedEventArgs(accessor, DeviceSupportAccessorState.Initialized, null);
+                result = new DeviceSupportAccessorInitializedEventArgs(DeviceSupportAccessorState.Initialized, null);
             }
             catch (Exception ex)
             {
                 Exception failure = new InitializationException("The device support accessor " + accessor.Name + " could not be initialized.", ex);
-                result = new DeviceSupportAccessorInitializedEventArgs(accessor, DeviceSupportAccessorState.Failed, failure);
+                result = new DeviceSupportAccessorInitializedEventArgs(DeviceSupportAccessorState.Failed, failure);
             }
 
             EventHandler<DeviceSupportAccessorInitializedEventArgs> handler = this.DeviceSupportAccessorInitialized;

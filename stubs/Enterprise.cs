@@ -50,18 +50,12 @@ namespace Nokia.Enterprise.Repository.InstallationPackets
 
     public class InstallationPacket
     {
-        internal InstallationPacket(int applicationId, string version, string location)
+        internal InstallationPacket(string version)
         {
-            this.ApplicationId = applicationId;
             this.Version = version;
-            this.Location = location;
         }
 
-        public int ApplicationId { get; private set; }
-
         public string Version { get; private set; }
-
-        public string Location { get; private set; }
     }
 
     /// <summary>
@@ -102,7 +96,7 @@ namespace Nokia.Enterprise.Repository.InstallationPackets
 
                 if (latest == null || ParseVersion(fields[1]) > ParseVersion(latest.Version))
                 {
-                    latest = new InstallationPacket(id, fields[1].Trim(), fields.Length > 2 ? fields[2].Trim() : string.Empty);
+                    latest = new InstallationPacket(fields[1].Trim());
                 }
             }
 

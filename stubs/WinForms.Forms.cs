@@ -167,11 +167,6 @@ namespace Nokia.CareSuite.WinForms.Forms
             this.Controls.Add(this.progress);
         }
 
-        public string ProgressText
-        {
-            get { return this.progress.Text; }
-        }
-
         /// <summary>
         /// Shows the text at once; a call from another thread is posted to the splash.
         /// </summary>
@@ -233,8 +228,6 @@ namespace Nokia.CareSuite.WinForms.Forms
         public UserInteractionDialog(DialogCode dialogCode, DialogType dialogType, string title, string message, List<string> texts, ChoiceSet choiceSet)
             : base(title, message)
         {
-            this.Code = dialogCode;
-            this.Type = dialogType;
             if (texts != null && texts.Count > 0)
             {
                 this.AddDetails(string.Join(Environment.NewLine, texts.ToArray()));
@@ -246,10 +239,6 @@ namespace Nokia.CareSuite.WinForms.Forms
                 this.AddButton(code.ToString(), DialogResult.OK).Click += (sender, e) => this.choice = answer;
             }
         }
-
-        public DialogCode Code { get; private set; }
-
-        public DialogType Type { get; private set; }
 
         public new ChoiceCode ShowDialog()
         {

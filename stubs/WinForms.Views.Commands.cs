@@ -203,15 +203,17 @@ namespace Nokia.CareSuite.WinForms.Views
         }
     }
 
-    public class ButtonCommandTrigger : CommandTrigger
+    /// <summary>
+    /// A trigger on a control: the control's Enabled follows the command; the check mark is kept.
+    /// </summary>
+    public abstract class ControlCommandTrigger : CommandTrigger
     {
-        private readonly Button button;
+        private readonly Control control;
         private bool isChecked;
 
-        public ButtonCommandTrigger(Button button)
+        protected ControlCommandTrigger(Control control)
         {
-            this.button = button;
-            this.button.Click += this.OnTriggered;
+            this.control = control;
         }
 
         public override bool Checked
@@ -222,8 +224,20 @@ namespace Nokia.CareSuite.WinForms.Views
 
         public override bool Enabled
         {
-            get { return this.button.Enabled; }
-            set { this.button.Enabled = value; }
+            get { return this.control.Enabled; }
+            set { this.control.Enabled = value; }
+        }
+    }
+
+    public class ButtonCommandTrigger : ControlCommandTrigger
+    {
+        private readonly Button button;
+
+        public ButtonCommandTrigger(Button button)
+            : base(button)
+        {
+            this.button = button;
+            this.button.Click += this.OnTriggered;
         }
 
         public override void Dispose()
@@ -232,27 +246,15 @@ namespace Nokia.CareSuite.WinForms.Views
         }
     }
 
-    public class LinkLabelCommandTrigger : CommandTrigger
+    public class LinkLabelCommandTrigger : ControlCommandTrigger
     {
         private readonly LinkLabel link;
-        private bool isChecked;
 
         public LinkLabelCommandTrigger(LinkLabel link)
+            : base(link)
         {
             this.link = link;
             this.link.LinkClicked += this.OnLinkClicked;
-        }
-
-        public override bool Checked
-        {
-            get { return this.isChecked; }
-            set { this.isChecked = value; }
-        }
-
-        public override bool Enabled
-        {
-            get { return this.link.Enabled; }
-            set { this.link.Enabled = value; }
         }
 
         public override void Dispose()
