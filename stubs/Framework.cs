@@ -50,8 +50,8 @@ namespace Nokia.CareSuite.Framework
     public static class SingleInstanceProvider
     {
         /// <summary>
-        /// False while another live process holds it; processName is then that holder's name,
-        /// empty when the holder is unloading.
+        /// False while another live process holds it; processName is then the name that holder
+        /// reserved.
         /// </summary>
         public static bool ReserveApplication(string applicationName, out string processName)
         {

@@ -319,12 +319,11 @@ namespace Nokia.CareSuite.ServiceToolFramework.FeatureConfiguration
     public class FeatureSwitchingService
     {
         private IDevice device;
+        private IList<Feature> featureSet = new List<Feature>();
 
         public event EventHandler ActivePlugInChanged;
 
         public PlugInItem ActivePlugIn { get; private set; }
-
-        private IList<Feature> featureSet = new List<Feature>();
 
         public void SetCurrentFeatureSet(IList<Feature> features)
         {
