@@ -5,6 +5,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
     using System.Linq;
     using System.Windows.Forms;
     using Nokia.CareSuite.Connectivity;
+    using Nokia.CareSuite.DeviceSupportAccess;
     using Nokia.CareSuite.Framework.Diagnostics;
     using Nokia.CareSuite.Framework.Preferences;
     using Nokia.CareSuite.ServiceToolApplicationUI.Forms;
@@ -49,6 +50,22 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
                 Ui.Answer<WarningDialog>(exit.PerformClick, dialog => Ui.Click(dialog, "Yes"));
                 Assert.True(tool.Mainframe.IsDisposed || !tool.Mainframe.Visible);
             });
+        }
+
+        [Fact]
+        public void ExitWhileDeviceSupportInitializesAsksWithItsOwnWarning()
+        {
+            TestServiceTool.Prepare(NoPhone);
+            using (SlowAccessor slow = new SlowAccessor())
+            {
+                new TestServiceTool { ExtraAccessor = slow }.RunWith(tool =>
+                {
+                    WarningDialog warning = Ui.Answer<WarningDialog>(Ui.Menu(tool.Mainframe, "exitToolStripMenuItem").PerformClick, dialog => Ui.Click(dialog, "Yes"));
+                    Assert.Equal(Resources.ConfirmCloseDialogTitle_DeviceSupportAcccessorInitializing, warning.Text);
+                    Assert.Equal(Resources.ConfirmCloseDialogMessage_DeviceSupportAcccessorInitiing, warning.MessageLabel.Text);
+                    Assert.True(tool.Mainframe.IsDisposed || !tool.Mainframe.Visible);
+                });
+            }
         }
 
         [Fact]
@@ -204,6 +221,37 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
             PreferenceEditObject<T> edit = preferences.RequestPreferenceForEditing(preference);
             edit.Preference.Value = value;
             edit.Commit();
+        }
+
+        /// <summary>
+        /// Device support whose initialisation goes on until it is disposed.
+        /// </summary>
+        private sealed class SlowAccessor : IDeviceSupportAccessor, IDisposable
+        {
+            private readonly System.Threading.ManualResetEvent done = new System.Threading.ManualResetEvent(false);
+
+            public string Name
+            {
+                get { return "Slow"; }
+            }
+
+            public DeviceSupportAccessorState State { get; private set; }
+
+            public DeviceSupportAccessorConfiguration Configuration { get; } = new DeviceSupportAccessorConfiguration();
+
+            public System.Collections.ObjectModel.ReadOnlyCollection<string> SupportedProducts { get; } = new System.Collections.ObjectModel.ReadOnlyCollection<string>(new string[0]);
+
+            public void Initialize()
+            {
+                this.State = DeviceSupportAccessorState.Initializing;
+                this.done.WaitOne();
+                this.State = DeviceSupportAccessorState.Initialized;
+            }
+
+            public void Dispose()
+            {
+                this.done.Set();
+            }
         }
     }
 }

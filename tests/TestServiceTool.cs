@@ -33,6 +33,8 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
 
         internal bool WithoutDeviceSupport { get; set; }
 
+        internal IDeviceSupportAccessor ExtraAccessor { get; set; }
+
         internal XmlDocument BrokenDefaults { get; set; }
 
         /// <summary>
@@ -217,6 +219,11 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
         protected override void SetDeviceSupportAccessors(out ReadOnlyCollection<IDeviceSupportAccessor> deviceSupportAccessors)
         {
             base.SetDeviceSupportAccessors(out deviceSupportAccessors);
+            if (this.ExtraAccessor != null)
+            {
+                deviceSupportAccessors = new ReadOnlyCollection<IDeviceSupportAccessor>(deviceSupportAccessors.Concat(new[] { this.ExtraAccessor }).ToList());
+            }
+
             if (this.WithoutDeviceSupport)
             {
                 deviceSupportAccessors = null;
