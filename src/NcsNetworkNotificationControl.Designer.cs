@@ -117,6 +117,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
             this.flowLayoutPanel1.Padding = new System.Windows.Forms.Padding(0, 2, 0, 0);
             this.flowLayoutPanel1.Size = new System.Drawing.Size(108, 18);
             this.flowLayoutPanel1.TabIndex = 3;
+            this.flowLayoutPanel1.WrapContents = false;
             // 
             // NcsNetworkNotificationControl
             // 

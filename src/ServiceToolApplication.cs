@@ -1318,8 +1318,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
         /// throws. When the configured common-log folder plus the diagnostic subfolder does not
         /// exist, only Administrators or Power Users switch to the default folder and persist that
         /// choice. Other users keep the configured path, and the log file is moved there
-        /// regardless. Environment variables are expanded only after the existence check, so the
-        /// check runs on the unexpanded path.
+        /// regardless. Environment variables are expanded before the existence check.
         /// </summary>
         private void SetDiagnosticLogs()
         {
@@ -1335,7 +1334,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
             Preference<string> preference = preferencesManager.GetPreference<string>("CommonLogs/CommonLogsLocation");
             string GUILogPath = Path.Combine(preference.Value, preferencesManager.GetPreference<string>("DiagnosticLogPreferences/Folder").Value);
 
-            if (!Directory.Exists(GUILogPath))
+            if (!Directory.Exists(EnvironmentVariableExpander.Expand(GUILogPath)))
             {
                 if (IsUserPowerOrAdmin())
                 {

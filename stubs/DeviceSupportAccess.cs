@@ -169,7 +169,7 @@ namespace Nokia.CareSuite.DeviceSupportAccess
             }
 
             List<string> folders = new List<string>(this.Configuration.DataPackageSearchDirectories);
-            folders.Add(this.Configuration.DataPackageStorageDirectory);
+            folders.Add(EnvironmentVariableExpander.Expand(this.Configuration.DataPackageStorageDirectory));
             foreach (string folder in folders)
             {
                 if (!string.IsNullOrEmpty(folder) && Directory.Exists(folder))

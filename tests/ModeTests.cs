@@ -22,6 +22,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
                 DeviceSupportAccessorConfiguration accessor = tool.Service<DeviceSupportAccessorProvider>().DeviceSupportAccessors[0].Configuration;
 
                 network.Open();
+                int firstRow = network.Status.Top;
                 Assert.True(network.Online.Enabled && !network.Offline.Enabled);
                 CareSuiteLoginDialog login = Ui.Answer<CareSuiteLoginDialog>(
                     network.Online.PerformClick,
@@ -48,6 +49,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
                 network.Offline.PerformClick();
                 Assert.Equal(ApplicationOperatingMode.Offline, modes.CurrentApplicationOperatingMode);
                 Assert.True(Ui.WaitFor(() => network.Status.Text == "Offline"));
+                Assert.Equal(firstRow, network.Status.Top);
                 Assert.Equal(ApplicationOperatingMode.Offline, accessor.OnlineMode);
                 Assert.False(UserCredentialManager.IsOnline);
 

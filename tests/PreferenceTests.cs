@@ -76,12 +76,20 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
         }
 
         [Fact]
-        public void DataPackageFoldersReachTheDeviceSupportAccessors()
+        public void DataPackageFoldersReachTheDeviceSupportAccessorsAtStartAndOnChange()
         {
+            string search = Path.Combine(TestServiceTool.Folder, "SearchPackages");
+            Directory.CreateDirectory(search);
+            File.WriteAllText(Path.Combine(search, "search.products"), "RM-30\n");
+            Directory.CreateDirectory(Path.Combine(TestServiceTool.Folder, "StoredPackages"));
+            File.WriteAllText(Path.Combine(TestServiceTool.Folder, "StoredPackages", "stored.products"), "RM-31\n");
             TestServiceTool.Run(MenuTests.NoPhone, tool =>
             {
                 ApplicationPreferencesManager preferences = tool.Service<ApplicationPreferencesManager>();
                 DeviceSupportAccessorConfiguration accessor = tool.Service<DeviceSupportAccessorProvider>().DeviceSupportAccessors[0].Configuration;
+                Assert.Contains("RM-30", tool.Service<DeviceSupportAccessorProvider>().DeviceSupportAccessors[0].SupportedProducts);
+                Assert.Contains("RM-31", tool.Service<DeviceSupportAccessorProvider>().DeviceSupportAccessors[0].SupportedProducts);
+
                 MenuTests.Edit(preferences, preferences.GetPreference<string>("DataPackages/StoragePath"), "/data/packages");
                 Assert.Equal("/data/packages", accessor.DataPackageStorageDirectory);
 
@@ -93,7 +101,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
                 WinForms.Forms.ExceptionDialog reported = Ui.Answer<WinForms.Forms.ExceptionDialog>(() => MenuTests.Edit(preferences, searchPaths, "[SearchPaths][Path]unclosed"), shown => shown.Close());
                 Assert.IsType<System.Xml.XmlException>(reported.Exception);
                 Assert.Equal(expected, accessor.DataPackageSearchDirectories);
-            });
+            }, "DataPackages/SearchPaths=[SearchPaths][Path]" + search + "[/Path][/SearchPaths]", "DataPackages/StoragePath=$(ExecutablePath)/StoredPackages");
         }
 
         [Fact]
@@ -101,7 +109,11 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
         {
             string configured = Path.Combine(TestServiceTool.Folder, "ConfiguredLogs");
             Directory.CreateDirectory(Path.Combine(configured, "Diagnostic"));
-            TestServiceTool.Run(MenuTests.NoPhone, tool => Assert.Equal(Path.Combine(configured, "Diagnostic"), CareSuiteTraceManager.DiagnosticLogFolder), "CommonLogs/CommonLogsLocation=" + configured);
+            TestServiceTool.Run(MenuTests.NoPhone, tool =>
+            {
+                Assert.Equal("$(ExecutablePath)/ConfiguredLogs", tool.Service<ApplicationPreferencesManager>().GetPreference<string>("CommonLogs/CommonLogsLocation").Value);
+                Assert.Equal(Path.Combine(configured, "Diagnostic"), CareSuiteTraceManager.DiagnosticLogFolder);
+            }, "CommonLogs/CommonLogsLocation=$(ExecutablePath)/ConfiguredLogs");
 
             string missing = Path.Combine(TestServiceTool.Folder, "MissingLogs");
             TestServiceTool.Run(MenuTests.NoPhone, tool =>

@@ -133,6 +133,27 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
         }
 
         [Fact]
+        public void PreviousInstanceIsAnotherMonoProcessOfThisExecutableNotItselfNorAShellNamingIt()
+        {
+            TestServiceTool tool = new TestServiceTool();
+            string executable = Assembly.GetEntryAssembly().Location;
+            using (Process shell = Process.Start("sh", "-c \"sleep 30; true\" \"" + executable + "\""))
+            {
+                // Until it has started, the new process still has this one's command line.
+                Assert.True(Ui.WaitFor(() => !tool.PreviousInstanceRunning()));
+                shell.Kill();
+            }
+
+            // This executable is the test runner; with -wait another one stays until its input ends.
+            ProcessStartInfo other = new ProcessStartInfo("mono", "\"" + executable + "\" Nokia.CareSuite.SamplePlugIns.dll -wait") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+            using (Process running = Process.Start(other))
+            {
+                Assert.True(Ui.WaitFor(tool.PreviousInstanceRunning));
+                running.Kill();
+            }
+        }
+
+        [Fact]
         public void ReservedApplicationNameReportsTheOtherToolByName()
         {
             TestServiceTool.Prepare(MenuTests.NoPhone);

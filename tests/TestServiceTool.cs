@@ -199,6 +199,14 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
             return this.PreviousInstance != null && this.PreviousInstance();
         }
 
+        /// <summary>
+        /// The start's own check for a previous instance.
+        /// </summary>
+        internal bool PreviousInstanceRunning()
+        {
+            return base.CheckForPreviousInstance();
+        }
+
         protected override void Login()
         {
             if (this.LogInFromCookie)
