@@ -86,9 +86,10 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
             TestServiceTool.Run(MenuTests.NoPhone, tool =>
             {
                 ApplicationPreferencesManager preferences = tool.Service<ApplicationPreferencesManager>();
-                DeviceSupportAccessorConfiguration accessor = tool.Service<DeviceSupportAccessorProvider>().DeviceSupportAccessors[0].Configuration;
-                Assert.Contains("RM-30", tool.Service<DeviceSupportAccessorProvider>().DeviceSupportAccessors[0].SupportedProducts);
-                Assert.Contains("RM-31", tool.Service<DeviceSupportAccessorProvider>().DeviceSupportAccessors[0].SupportedProducts);
+                IDeviceSupportAccessor supportAccessor = tool.Service<DeviceSupportAccessorProvider>().DeviceSupportAccessors[0];
+                DeviceSupportAccessorConfiguration accessor = supportAccessor.Configuration;
+                Assert.Contains("RM-30", supportAccessor.SupportedProducts);
+                Assert.Contains("RM-31", supportAccessor.SupportedProducts);
 
                 MenuTests.Edit(preferences, preferences.GetPreference<string>("DataPackages/StoragePath"), "/data/packages");
                 Assert.Equal("/data/packages", accessor.DataPackageStorageDirectory);
