@@ -155,6 +155,24 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
         }
 
         [Fact]
+        public void RecoveryGuideBesideTheProgramFolderOpensWithoutWarning()
+        {
+            string guide = Path.Combine(TestServiceTool.Folder, "..", "ManualPhoneRecoveryInstructions.pdf");
+            File.WriteAllText(guide, "%PDF-1.4");
+            try
+            {
+                TestServiceTool.Run(NoPhone, tool =>
+                {
+                    Assert.Null(Ui.Answer<WarningDialog>(Ui.Menu(tool.Mainframe, "manualPhoneRecoveryGuideToolStripMenuItem").PerformClick, dialog => dialog.Close()));
+                });
+            }
+            finally
+            {
+                File.Delete(guide);
+            }
+        }
+
+        [Fact]
         public void SupportedProductsListsTheProductsOfTheAccessors()
         {
             TestServiceTool.Run(NoPhone, tool =>
