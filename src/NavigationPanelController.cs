@@ -268,7 +268,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
                     this.SubscribeToDeviceManagerEvents();
                 }
             }
-            else
+            else if (this.deviceManager != null)
             {
                 this.SubscribeToDeviceManagerServiceStartingEvent();
             }
@@ -966,8 +966,15 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
             {
                 lock (this.lockObject)
                 {
-                    // The synchroniser is dropped with the device. A later device with no entry
-                    // never waits in the pending-interaction handler.
+                    // The synchroniser is set before it is dropped with the device, so a handler
+                    // waiting on it goes on. A later device with no entry never waits in the
+                    // pending-interaction handler.
+                    AutoResetEvent userInteractionSynchroniser;
+                    if (this.userInteractionSynchronisers.TryGetValue(e.Device, out userInteractionSynchroniser))
+                    {
+                        userInteractionSynchroniser.Set();
+                    }
+
                     this.userInteractionSynchronisers.Remove(e.Device);
                 }
 
@@ -976,7 +983,17 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
                     // This is true only when devices remain, so Devices[0] exists here.
                     if (this.CurrentDeviceRemovedOnDeviceRemoved(e))
                     {
-                        this.selectionItem.SetSelection(this.deviceManager.Devices[0]);
+                        lock (this.lockObject)
+                        {
+                            this.selectionItem.SetSelection(this.deviceManager.Devices[0]);
+
+                            // As in DeviceNotNullSelectionSet, a prompt held for the newly selected
+                            // device is released.
+                            if (this.userInteractionSynchronisers.ContainsKey(this.CurrentDevice))
+                            {
+                                this.userInteractionSynchronisers[this.CurrentDevice].Set();
+                            }
+                        }
                     }
                     else
                     {

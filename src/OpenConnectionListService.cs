@@ -190,9 +190,8 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
 
 		public override int GetHashCode()
 		{
-			// Keeps the default reference-based hash, so items that Equals calls equal can still
-			// land in different hash buckets.
-			return base.GetHashCode();
+			// Items that Equals calls equal share their connection's name, so they share a hash.
+			return ConnectionName.GetHashCode();
 		}
 
 		bool System.Collections.Generic.IEqualityComparer<ProductSelectionListItem>.Equals(ProductSelectionListItem x, ProductSelectionListItem y)
@@ -212,7 +211,8 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
 
 		int System.Collections.Generic.IEqualityComparer<ProductSelectionListItem>.GetHashCode(ProductSelectionListItem obj)
 		{
-			// Delegates to the instance hash, which is reference based.
+			// Delegates to the instance hash, which is the connection name's; equal devices and
+			// equal connection ids share that name.
 			return obj.GetHashCode();
 		}
 	}

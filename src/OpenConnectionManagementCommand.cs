@@ -35,7 +35,8 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
             string fuseFileLocation = EnvironmentVariableExpander.Expand("$(AdminApplicationLocation)") + @"\Fuse.lnk";
 
             // The missing-file report happens only when an exception service exists. Without one,
-            // execution falls through and Process.Start fails on the missing file instead.
+            // execution falls through and Process.Start fails on the missing file, which is then
+            // not reported either.
             if (!File.Exists(fuseFileLocation) && mainFrame.MainframeController.ExceptionService != null)
             {
                 mainFrame.MainframeController.ExceptionService.ReportException("OpenConnectionManagement -command", new FileNotFoundException(Resources.OpenConnectionManagementCommand_ShortcutNotFound));
@@ -54,7 +55,14 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
             }
             catch (Exception ex)
             {
-                mainFrame.MainframeController.ExceptionService.ReportException("OpenConnectionManagement -command", new InvalidOperationException(Resources.OpenConnectionManagementCommand_FuseStartFailed, ex));
+                if (mainFrame.MainframeController.ExceptionService != null)
+                {
+                    mainFrame.MainframeController.ExceptionService.ReportException("OpenConnectionManagement -command", new InvalidOperationException(Resources.OpenConnectionManagementCommand_FuseStartFailed, ex));
+                }
+            }
+            finally
+            {
+                process.Dispose();
             }
         }
     }

@@ -22,9 +22,15 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
             Cursor prevCursor = Cursor.Current;
             Cursor.Current = Cursors.WaitCursor;
             // Runs on the calling thread, so the wait cursor stays visible until the reconnect
-            // returns.
-            this.mainFrameController.RefreshConnection();
-            Cursor.Current = prevCursor;
+            // returns or throws.
+            try
+            {
+                this.mainFrameController.RefreshConnection();
+            }
+            finally
+            {
+                Cursor.Current = prevCursor;
+            }
         }       
     }
 }

@@ -686,9 +686,9 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
         /// <summary>
         /// Applies only when an "AssemblyTitle: " argument was given. The loop keeps trying to
         /// reserve the application name until it succeeds or the user aborts or recovers. A
-        /// reservation held under the same name is retried without a dialog, so that case spins
-        /// until the reservation is released. An empty holder name means the other application is
-        /// unloading; otherwise that name is shown in the message.
+        /// reservation held under the same name is left to the previous-instance check. An empty
+        /// holder name means the other application is unloading; otherwise that name is shown in
+        /// the message.
         /// </summary>
         private static bool ApplicationShouldExitBecauseAnotherCareSuiteApplicationIsRunning(IEnumerable<string> args)
         {
@@ -752,6 +752,10 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
                                 RunRecoveryTool();
                                 return true;
                         }
+                    }
+                    else
+                    {
+                        return false;
                     }
                 }
             }
@@ -1114,7 +1118,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
             string message,
             UserInteractionDialog.ChoiceSet buttonChoiceSet)
         {
-            UserInteractionDialog.ChoiceCode choiceCode = new UserInteractionDialog(
+            using (UserInteractionDialog dialog = new UserInteractionDialog(
                 UserInteractionDialog.DialogCode.Exception,
                 UserInteractionDialog.DialogType.Error,
                 title,
@@ -1123,9 +1127,10 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
                 buttonChoiceSet)
                 {
                     Icon = Resources.applicationicon
-                }.ShowDialog();
-
-            return choiceCode;
+                })
+            {
+                return dialog.ShowDialog();
+            }
         }
 
         private static void ShowUnknownStartupErrorExceptionDialog(Exception exception)
@@ -1209,20 +1214,21 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
 
         private static string GetRecoveryToolPath()
         {
-            RegistryKey recoveryKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Nokia\NokiaCareSuite\RecoveryTool");
-
-            string recoveryPath = string.Empty;
-
-            if (recoveryKey != null)
+            using (RegistryKey recoveryKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Nokia\NokiaCareSuite\RecoveryTool"))
             {
-                string installationPath = recoveryKey.GetValue("InstPath") as string;
+                string recoveryPath = string.Empty;
 
-                if (!string.IsNullOrEmpty(installationPath))
+                if (recoveryKey != null)
                 {
-                    recoveryPath = Path.Combine(installationPath, "RecoveryTool.exe");
+                    string installationPath = recoveryKey.GetValue("InstPath") as string;
+
+                    if (!string.IsNullOrEmpty(installationPath))
+                    {
+                        recoveryPath = Path.Combine(installationPath, "RecoveryTool.exe");
+                    }
                 }
+                return recoveryPath;
             }
-            return recoveryPath;
         }
         /// <summary>
         /// Derives the folder by removing the DLL file name from the executing assembly's path, and

@@ -323,14 +323,15 @@
                             // the first call.
                             this.CreatePlugInPreferenceEditors();
 
-                            PreferencesDialog dialog = new PreferencesDialog(preferencesManager);
-
-                            if (this.Icon != null)
+                            using (PreferencesDialog dialog = new PreferencesDialog(preferencesManager))
                             {
-                                dialog.Icon = this.Icon;
-                            }
+                                if (this.Icon != null)
+                                {
+                                    dialog.Icon = this.Icon;
+                                }
 
-                            dialog.ShowDialog(this);
+                                dialog.ShowDialog(this);
+                            }
                         }
 
                         internal void ShowSystemInfoDialog()
@@ -437,14 +438,16 @@
                                         message = Resources.ConfirmCloseDialogMessage_DeviceBusy;
                                     }
 
-                                    WarningDialog cw = new WarningDialog(title, message, buttons);
-                                    DialogResult result = cw.ShowDialog(this);
-
-                                    // Any answer other than Yes, including closing the dialog,
-                                    // cancels the form close.
-                                    if (result != DialogResult.Yes)
+                                    using (WarningDialog cw = new WarningDialog(title, message, buttons))
                                     {
-                                        e.Cancel = true;
+                                        DialogResult result = cw.ShowDialog(this);
+
+                                        // Any answer other than Yes, including closing the dialog,
+                                        // cancels the form close.
+                                        if (result != DialogResult.Yes)
+                                        {
+                                            e.Cancel = true;
+                                        }
                                     }
                                 }
                             }
@@ -971,6 +974,7 @@
                                     if (this.MainframeController.NavigationController.CurrentDevice != null && !this.MainframeController.IsDeviceReadyForFeatureUsage(this.MainframeController.NavigationController.CurrentDevice))
                                     {
                                         this.MainframeController.FeatureNavigationHandler.DisableFeatureAccess(true);
+                                        this.MainframeController.NavigationController.DeviceActivated -= this.OnNavigationControllerDeviceActivated;
                                         this.MainframeController.NavigationController.DeviceActivated += this.OnNavigationControllerDeviceActivated;
                                     }
                                     else

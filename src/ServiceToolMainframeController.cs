@@ -977,10 +977,10 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
         {
             try
             {
-                // Credentials are handled and devices refreshed before the accessors get the new
-                // mode, so the refresh runs under the previous accessor mode.
-                this.ChangeUserCredentialAndRefreshDeviceIfNeeded();
+                // The accessors get the new mode before credentials are handled and devices
+                // refreshed, so the refresh runs under the new accessor mode.
                 this.SetNetworkModeChangeToDeviceSupportAccessors(this.applicationOperatingModeManager.CurrentApplicationOperatingMode);
+                this.ChangeUserCredentialAndRefreshDeviceIfNeeded();
 
                 if (NetworkOperatingModeChanged != null)
                 {

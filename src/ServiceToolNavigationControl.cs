@@ -169,7 +169,16 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
             }
 
             this.ProductSelectionComboBox.Enabled = enabled;
-            this.refreshButton.Enabled = enabled;
+
+            // Once not busy, the refresh button follows the refreshability and detection checks.
+            if (enabled)
+            {
+                this.IsDeviceDetectionOrActivationOngoing();
+            }
+            else
+            {
+                this.refreshButton.Enabled = false;
+            }
         }
 
         /// <summary>

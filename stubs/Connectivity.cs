@@ -658,6 +658,11 @@ namespace Nokia.CareSuite.Connectivity
                 {
                     handler(device.DevicePipeline, new DeviceDetectionPendingUserInteractionEventArgs(step));
                     step.WaitForUserInteraction();
+                    if (device.State == DeviceState.Removed)
+                    {
+                        // The phone was unplugged while the question waited: its detection ends.
+                        return;
+                    }
                 }
             }
 

@@ -121,6 +121,14 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
                 GroupableComboBox products = Products(tool);
                 Assert.True(Ui.WaitFor(() => products.Items.Count == 4 && products.SelectedItem.ToString() == "USB: RM-1"));
                 Assert.False(RefreshButton(tool).Enabled);
+
+                // The selected phone's busy spell ending does not enable it either.
+                Pick(products, "Cable: RM-2");
+                tool.ChangeDevices("connection=USB; port=1; device=RM-1; state=Inactive; detection=UnableToIdentify\nconnection=Cable; port=4; device=RM-2; state=Busy\n");
+                Assert.True(Ui.WaitFor(() => !products.Enabled));
+                tool.ChangeDevices("connection=USB; port=1; device=RM-1; state=Inactive; detection=UnableToIdentify\n" + PhoneOnCable);
+                Assert.True(Ui.WaitFor(() => products.Enabled));
+                Assert.False(RefreshButton(tool).Enabled);
             });
         }
 
@@ -184,6 +192,36 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
                 UserInteractionDialog dialog = Ui.Answer<UserInteractionDialog>(() => Pick(Products(tool), "Cable: New device"), shown => Ui.Click(shown, "OK"));
                 Assert.Equal("Continue?", dialog.MessageLabel.Text);
             });
+        }
+
+        [Fact]
+        public void WaitingDetectionPromptGoesOnWhenItsPhoneOrTheSelectedOneIsUnplugged()
+        {
+            const string Waiting = "connection=Cable; port=4; device=RM-2; prompt=Question|Continue?||OkCancel\n";
+            TestServiceTool.Run(PhoneOnUsb + "connection=Cable; port=4\n", tool =>
+            {
+                NavigationPanelController navigation = tool.Controller.NavigationController;
+                Assert.True(Ui.WaitFor(() => navigation.CurrentDevice != null));
+                tool.ChangeDevices(PhoneOnUsb + Waiting);
+                Assert.False(Ui.WaitFor(() => Application.OpenForms.OfType<UserInteractionDialog>().Any(), 1000));
+                Assert.NotNull(Ui.Answer<UserInteractionDialog>(() => tool.ChangeDevices(PhoneOnUsb + "connection=Cable; port=4\n"), shown => Ui.Click(shown, "Cancel")));
+
+                tool.ChangeDevices(PhoneOnUsb + Waiting);
+                Assert.False(Ui.WaitFor(() => Application.OpenForms.OfType<UserInteractionDialog>().Any(), 1000));
+                Assert.NotNull(Ui.Answer<UserInteractionDialog>(() => tool.ChangeDevices("connection=USB; port=1\n" + Waiting), shown => Ui.Click(shown, "OK")));
+                Assert.True(Ui.WaitFor(() => tool.Devices.AreAllDevicesDetected && navigation.CurrentDevice.Connection.Name == "Cable"));
+            });
+        }
+
+        [Fact]
+        public void NavigationPanelStartsWithoutADeviceManager()
+        {
+            using (ServiceToolNavigationControl panel = new ServiceToolNavigationControl())
+            {
+                NavigationPanelController navigation = new NavigationPanelController(new Nokia.CareSuite.Framework.ApplicationCore());
+                navigation.Initialize(panel);
+                Assert.Null(navigation.CurrentDevice);
+            }
         }
 
         [Fact]

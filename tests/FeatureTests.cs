@@ -107,8 +107,13 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
         {
             TestServiceTool.Run(MenuTests.NoPhone, tool =>
             {
-                PreferencesDialog dialog = Ui.Answer<PreferencesDialog>(Ui.Menu(tool.Mainframe, "preferencesToolStripMenuItem").PerformClick, shown => shown.Close());
-                Assert.Contains("Notes", dialog.Pages.TabPages.Cast<TabPage>().Select(page => page.Text));
+                string[] pages = null;
+                Ui.Answer<PreferencesDialog>(Ui.Menu(tool.Mainframe, "preferencesToolStripMenuItem").PerformClick, shown =>
+                {
+                    pages = shown.Pages.TabPages.Cast<TabPage>().Select(page => page.Text).ToArray();
+                    shown.Close();
+                });
+                Assert.Contains("Notes", pages);
             });
         }
 

@@ -34,6 +34,10 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
                 LinkLabel link = welcome.OpenConnectionManagementLinkLabel;
                 ExceptionDialog fromLink = Ui.Answer<ExceptionDialog>(() => typeof(LinkLabel).GetMethod("OnLinkClicked", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(null) }), dialog => dialog.Close());
                 Assert.IsType<FileNotFoundException>(fromLink.Exception);
+
+                // Without an exception service, the failed start is not reported, and nothing throws.
+                typeof(Nokia.CareSuite.ApplicationUI.MainframeController).GetProperty("ExceptionService").SetValue(tool.Controller, null);
+                Ui.Menu(tool.Mainframe, "openConnectionManagementToolStripItem").PerformClick();
             });
         }
 

@@ -170,10 +170,26 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
                         Ui.Click(dialog, "Abort");
                     };
                     Assert.Equal(-1, tool.RunWith(running => { }, "AssemblyTitle: Test Tool"));
+
+                    // Held under this tool's own name, it is left to the previous-instance check.
+                    File.WriteAllText(reservation, other.Id + "|Test Tool");
+                    string asked = null;
+                    TestServiceTool same = new TestServiceTool { PreviousInstance = () => true };
+                    same.AnswerStartDialog = dialog =>
+                    {
+                        asked = other.HasExited ? "after the other tool ended" : ((UserInteractionDialog)dialog).MessageLabel.Text;
+                        Ui.Click(dialog, "Abort");
+                    };
+                    Assert.Equal(-1, same.RunWith(running => { }, "AssemblyTitle: Test Tool"));
+                    Assert.Equal(Resources.ServiceToolApplicationInitializationError, asked);
                 }
                 finally
                 {
-                    other.Kill();
+                    if (!other.HasExited)
+                    {
+                        other.Kill();
+                    }
+
                     File.Delete(reservation);
                 }
             }
