@@ -116,7 +116,8 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
         [Fact]
         public void RefreshButtonStaysDisabledWhileAnyListedDeviceIsStillDetecting()
         {
-            TestServiceTool.Run("connection=USB; port=1; device=RM-1; state=Inactive; detection=UnableToIdentify\n" + PhoneOnCable, tool =>
+            const string Undetected = "connection=USB; port=1; device=RM-1; state=Inactive; detection=UnableToIdentify\n";
+            TestServiceTool.Run(Undetected + PhoneOnCable, tool =>
             {
                 GroupableComboBox products = Products(tool);
                 Assert.True(Ui.WaitFor(() => products.Items.Count == 4 && products.SelectedItem.ToString() == "USB: RM-1"));
@@ -124,9 +125,9 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
 
                 // The selected phone's busy spell ending does not enable it either.
                 Pick(products, "Cable: RM-2");
-                tool.ChangeDevices("connection=USB; port=1; device=RM-1; state=Inactive; detection=UnableToIdentify\nconnection=Cable; port=4; device=RM-2; state=Busy\n");
+                tool.ChangeDevices(Undetected + "connection=Cable; port=4; device=RM-2; state=Busy\n");
                 Assert.True(Ui.WaitFor(() => !products.Enabled));
-                tool.ChangeDevices("connection=USB; port=1; device=RM-1; state=Inactive; detection=UnableToIdentify\n" + PhoneOnCable);
+                tool.ChangeDevices(Undetected + PhoneOnCable);
                 Assert.True(Ui.WaitFor(() => products.Enabled));
                 Assert.False(RefreshButton(tool).Enabled);
             });
