@@ -368,11 +368,11 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
                         // inactive.
                         if (device.State == DeviceState.Inactive || device.DetectionStatus != DeviceDetectionStatus.UnableToIdentify)
                         {
-                            if ((device).Equals(this.CurrentDevice))
+                            if (device.Equals(this.CurrentDevice))
                             {
                                 productSelectionItems.Add(new ProductSelectionListItem(device, true));
                             }
-                            else if ((device.Connection).Equals(this.selectionItem.SelectedConnection))
+                            else if (device.Connection.Equals(this.selectionItem.SelectedConnection))
                             {
                                 productSelectionItems.Add(new ProductSelectionListItem(device, true));
                                 this.selectionItem.SetSelection(device);
@@ -409,13 +409,13 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
                     {
                         // && binds tighter than ||. A non-null connection that is not hidden is
                         // listed, and so is the selected connection even when its hint is Hidden.
-                        if (connection != null && connection.DisplayHint != DisplayHint.Hidden || (connection).Equals(this.selectionItem.SelectedConnection))
+                        if (connection != null && connection.DisplayHint != DisplayHint.Hidden || connection.Equals(this.selectionItem.SelectedConnection))
                         {
-                            if ((connection).Equals(this.selectionItem.SelectedConnection))
+                            if (connection.Equals(this.selectionItem.SelectedConnection))
                             {
                                 // The selected connection is added only once, even if an earlier
                                 // entry already holds it.
-                                if (!productSelectionItems.Exists(productSelectionListItem => (connection).Equals(productSelectionListItem.Connection)))
+                                if (!productSelectionItems.Exists(productSelectionListItem => connection.Equals(productSelectionListItem.Connection)))
                                 {
                                     productSelectionItems.Add(new ProductSelectionListItem(connection, true));
                                 }
@@ -431,11 +431,11 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
                     // though a device is attached, so they can still be chosen by hand.
                     foreach (IConnection connection in this.deviceManager.GetConnections(candidate => candidate.IsDeviceConnected && string.Equals(candidate.TypeDesignator, "product in flash mode", StringComparison.OrdinalIgnoreCase)))
                     {
-                        if ((connection).Equals(this.selectionItem.SelectedConnection))
+                        if (connection.Equals(this.selectionItem.SelectedConnection))
                         {
                             // This guards against a second entry when the selected flash-mode
                             // connection was already added as an empty connection.
-                            if (!productSelectionItems.Exists(productSelectionListItem => (connection).Equals(productSelectionListItem.Connection)))
+                            if (!productSelectionItems.Exists(productSelectionListItem => connection.Equals(productSelectionListItem.Connection)))
                             {
                                 productSelectionItems.Add(new ProductSelectionListItem(connection, true));
                             }
@@ -453,7 +453,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
         {
             // In manual mode, the device is cleared when it was current or when none are left. A
             // hand-picked connection stays selected.
-            if (this.deviceManager.Devices.Count == 0 || (e.Device).Equals(this.CurrentDevice))
+            if (this.deviceManager.Devices.Count == 0 || e.Device.Equals(this.CurrentDevice))
             {
                 //a connection but no device is selected
                 this.selectionItem.SetSelection((IDevice)null);
@@ -470,7 +470,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
         {
             // The Count check comes first so that callers can index Devices[0] when this returns
             // true.
-            return this.deviceManager.Devices.Count > 0 && (e.Device).Equals(this.CurrentDevice);
+            return this.deviceManager.Devices.Count > 0 && e.Device.Equals(this.CurrentDevice);
         }
 
         private void DeviceNotNullSelectionSet(ProductSelectionListItem item)

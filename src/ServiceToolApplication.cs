@@ -83,8 +83,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
         /// <returns>Application id</returns>
         public static string GetApplicationId()
         {
-            string assemblytitle = Assembly.GetEntryAssembly().GetName().Name;
-            return GetApplicationId(assemblytitle);
+            return GetApplicationId(Assembly.GetEntryAssembly().GetName().Name);
         }
 
         /// <summary>
@@ -778,12 +777,10 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
                 choiceSet = UserInteractionDialog.ChoiceSet.OtherInstanceAbort;
             }
 
-            UserInteractionDialog.ChoiceCode choiceCode = ShowPreviousInstanceExistsUserInteractionDialog(
+            return ShowPreviousInstanceExistsUserInteractionDialog(
                 Resources.StartUpErrorTitle,
                 dialogMessage,
                 choiceSet);
-
-            return choiceCode;
         }
 
         /// <summary>
@@ -1187,29 +1184,26 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
 
         private static Process GetApplicationLauncherProcess(int noOfRetries)
         {
-            Process returnProcess = null;
-
             for (int i = 0; i < noOfRetries; i++)
             {
                 Process[] processes = Process.GetProcessesByName("ApplicationLauncher");
 
                 if (processes.Length != 0)
                 {
-                    foreach (Process newProcesss in processes)
+                    foreach (Process process in processes)
                     {
                         // A process that has no main window handle yet cannot receive the window
                         // message, so it is skipped until a window appears.
-                        if (newProcesss.ProcessName.Contains("ApplicationLauncher") && (newProcesss.MainWindowHandle != IntPtr.Zero))
+                        if (process.ProcessName.Contains("ApplicationLauncher") && (process.MainWindowHandle != IntPtr.Zero))
                         {
-                            returnProcess = newProcesss;
-                            return returnProcess;
+                            return process;
                         }
                     }
                     Thread.Sleep(1000);
                 }
             }
 
-            return returnProcess;
+            return null;
         }
 
         private static string GetRecoveryToolPath()
@@ -1248,8 +1242,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
         {
             string recoveryToolPath = GetRecoveryToolPath();
 
-            bool recoveryToolIsInstalled = File.Exists(recoveryToolPath);
-            return recoveryToolIsInstalled;
+            return File.Exists(recoveryToolPath);
         }
 
         /// <summary>

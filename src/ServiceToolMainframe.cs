@@ -959,7 +959,7 @@
                                 // synchronous Invoke below. They are skipped entirely while any
                                 // device is busy, so an ongoing operation keeps its current
                                 // feature state.
-                                MethodInvoker MethodInvoker = () =>
+                                MethodInvoker updateFeatureAccess = () =>
                                 {
                                     if (this.MainframeController.IsAnyDeviceBusy(false))
                                     {
@@ -989,7 +989,7 @@
                                     CommandRepository.UpdateCommands();
                                 };
 
-                                this.Invoke(MethodInvoker);
+                                this.Invoke(updateFeatureAccess);
                             }
                             catch (Exception ex)
                             {
@@ -1071,8 +1071,7 @@
                                 if (e.NewState == DeviceDetectionStatus.Detected)
                                 {
                                     this.odmDeviceWithFakedTypeDesignator.DetectionStatusChanged -= this.OnSelectedDeviceDetectionStatusChanged;
-                                    MethodInvoker MethodInvoker = () => this.MainframeController.FeatureNavigationHandler.SetFeaturesEnabledStatusBasedOnDevice(this.odmDeviceWithFakedTypeDesignator);
-                                    this.Invoke(MethodInvoker);
+                                    this.Invoke(new MethodInvoker(() => this.MainframeController.FeatureNavigationHandler.SetFeaturesEnabledStatusBasedOnDevice(this.odmDeviceWithFakedTypeDesignator)));
                                     this.odmDeviceWithFakedTypeDesignator = null;
                                 }
                             }

@@ -786,8 +786,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
             // Square brackets are turned into angle brackets before parsing, e.g.
             // "[SearchPaths][Path]C:\p[/Path][/SearchPaths]" becomes valid XML with one Path. Any
             // literal bracket inside a path is converted as well.
-            string xml = data;
-            string preProcessedXml = xml.Replace("[", "<");
+            string preProcessedXml = data.Replace("[", "<");
             preProcessedXml = preProcessedXml.Replace("]", ">");
 
             XmlDocument doc = new XmlDocument();

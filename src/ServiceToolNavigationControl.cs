@@ -130,13 +130,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
             // of the method then runs only on the UI thread.
             if (this.InvokeRequired)
             {
-                MethodInvoker methodinvoker = null;
-                if (methodinvoker == null)
-                {
-                    methodinvoker = new MethodInvoker(() => { this.EnableBusySensitiveControls(); });
-                }
-
-                this.Invoke(methodinvoker);
+                this.Invoke(new MethodInvoker(() => { this.EnableBusySensitiveControls(); }));
                 return;
             }
 
@@ -224,7 +218,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
         /// <returns>True if detection is on-going; false otherwise.</returns>
         private bool IsDetectingDevice(ProductSelectionListItem listItem)
         {
-            return ((listItem.Image) == null && ((listItem.Device != null) && (listItem.Device.State == DeviceState.Empty)));
+            return listItem.Image == null && listItem.Device != null && listItem.Device.State == DeviceState.Empty;
         }
 
         /// <summary>
@@ -378,24 +372,18 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
 
             if (this.InvokeRequired)
             {
-                MethodInvoker invokerDelegate = null;
-                if (invokerDelegate == null)
-                {
-                    invokerDelegate = new MethodInvoker(
-                        () => this.OnDeviceDetectionPendingUserInteraction(sender, e));
-                }
-
-                this.Invoke(invokerDelegate);
+                this.Invoke(new MethodInvoker(
+                    () => this.OnDeviceDetectionPendingUserInteraction(sender, e)));
             }
             else
             {
-                var userInteractionDialog = new Nokia.CareSuite.WinForms.Forms.UserInteractionDialog(
-                    (Nokia.CareSuite.WinForms.Forms.UserInteractionDialog.DialogCode)e.SenderStep.UserInteractionData.DialogCode,
-                    Nokia.CareSuite.WinForms.Forms.UserInteractionDialog.DialogType.Question,
+                var userInteractionDialog = new UserInteractionDialog(
+                    (UserInteractionDialog.DialogCode)e.SenderStep.UserInteractionData.DialogCode,
+                    UserInteractionDialog.DialogType.Question,
                     e.SenderStep.UserInteractionData.DialogTitle,
                     e.SenderStep.UserInteractionData.DialogMessage,
                     new List<string>(e.SenderStep.UserInteractionData.Texts),
-                    (Nokia.CareSuite.WinForms.Forms.UserInteractionDialog.ChoiceSet)e.SenderStep.UserInteractionData.ChoiceSet);
+                    (UserInteractionDialog.ChoiceSet)e.SenderStep.UserInteractionData.ChoiceSet);
 
                 // The dialog is owned by the parent form so that it stays in front of it while
                 // shown modally.
@@ -606,14 +594,8 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
         {
             if (this.InvokeRequired)
             {
-                MethodInvoker invokerDelegate = null;
-                if (invokerDelegate == null)
-                {
-                    invokerDelegate = new MethodInvoker(
-                        () => this.OnSelectedDeviceDetectionStatusChanged(sender, e));
-                }
-
-                this.Invoke(invokerDelegate);
+                this.Invoke(new MethodInvoker(
+                    () => this.OnSelectedDeviceDetectionStatusChanged(sender, e)));
             }
             else
             {
@@ -666,19 +648,12 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
         {
             try
             {
-                MethodInvoker invokerDelegate = null;
                 // Calls from other threads are marshalled synchronously through Invoke, so the
-                // calling thread waits until the UI has been updated. The delegate is always null
-                // at this point, so the null check always creates it.
+                // calling thread waits until the UI has been updated.
                 if (this.InvokeRequired)
                 {
-                    if (invokerDelegate == null)
-                    {
-                        invokerDelegate = new MethodInvoker(
-                            () => this.SetNoDevice());
-                    }
-
-                    this.Invoke(invokerDelegate);
+                    this.Invoke(new MethodInvoker(
+                        () => this.SetNoDevice()));
                     return;
                 }
 
