@@ -26,7 +26,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
         private readonly Tools m_Tools;
         private readonly ToolStripMenuItem m_Menu;
         private IFeatureActivationPolicy m_FeatureActivationPolicy;
-        private readonly FeatureSwitchingService _featureSwitchingService;
+        private readonly FeatureSwitchingService m_FeatureSwitchingService;
         private readonly ArrayList m_AdditionalItemsAfterTools = new ArrayList();
         private readonly ToolStripSeparator m_MenuItemSeparator;
 
@@ -45,7 +45,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
             // The activation policy and the switching service are fetched once here. Both are used
             // later without null checks.
             GetFeatureActivationPolicy();
-            _featureSwitchingService = m_MainframeController.ApplicationCore.ServiceManager.GetService<FeatureSwitchingService>();
+            m_FeatureSwitchingService = m_MainframeController.ApplicationCore.ServiceManager.GetService<FeatureSwitchingService>();
             CreateCollectionOfAdditionalToolStripItemsAfterSeparator();
         }
 
@@ -186,7 +186,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
 
             foreach (Nokia.RD.PlugIn.PlugInItem plugInItem in feature.PlugIns)
             {
-                SelectPlugInCommand selectPlugInCommand = new SelectPlugInCommand(plugInItem, _featureSwitchingService);
+                SelectPlugInCommand selectPlugInCommand = new SelectPlugInCommand(plugInItem, m_FeatureSwitchingService);
                 CommandRepository.AddCommand(selectPlugInCommand);
             }
         }
@@ -206,10 +206,10 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
                 CreateSelectPlugInCommandAndAddToRepository(feature);
 
                 ToolItem toolItem = FeatureToolItemFactory.Create(feature);
-                ToolStripMenuItem menuItemItem = FeatureToolStripMenuItemFactory.Create(feature);
+                ToolStripMenuItem menuItem = FeatureToolStripMenuItemFactory.Create(feature);
 
                 m_Tools.ToolItems.Add(toolItem);
-                m_Menu.DropDownItems.Add(menuItemItem);
+                m_Menu.DropDownItems.Add(menuItem);
             }
 
             AddAdditionalToolStripMenuItems();
@@ -488,16 +488,16 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
 
         private void UpdateToolVisibilities()
         {
-            Feature tempFeature;
+            Feature toolFeature;
             foreach (ToolItem toolItem in m_Tools.ToolItems)
             {
-                tempFeature = toolItem.Tag as Feature;
+                toolFeature = toolItem.Tag as Feature;
                 // Visibility follows Feature.Enabled, while the Enabled state of the item itself
                 // is controlled by the device logic.
-                if (tempFeature != null) toolItem.Visible = tempFeature.Enabled;
+                if (toolFeature != null) toolItem.Visible = toolFeature.Enabled;
             }
 
-            Feature temFeature2;
+            Feature menuFeature;
             foreach (ToolStripItem menuItem in m_Menu.DropDownItems)
             {
                 // separator ends the list of feature items
@@ -506,8 +506,8 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
                     break;
                 }
 
-                temFeature2 = menuItem.Tag as Feature;
-                if (temFeature2 != null) menuItem.Visible = temFeature2.Enabled;
+                menuFeature = menuItem.Tag as Feature;
+                if (menuFeature != null) menuItem.Visible = menuFeature.Enabled;
             }
         }
 

@@ -844,12 +844,12 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
                 // the rest from being notified.
                 foreach (Delegate del in this.deviceIdentifyingFailed.GetInvocationList())
                 {
-                    EventHandler<DeviceExceptionEventArgs> devInitFailed = (EventHandler<DeviceExceptionEventArgs>)del;
+                    EventHandler<DeviceExceptionEventArgs> devIdentifyingFailed = (EventHandler<DeviceExceptionEventArgs>)del;
                     try
                     {
-                        if (devInitFailed != null)
+                        if (devIdentifyingFailed != null)
                         {
-                            devInitFailed(this, e);
+                            devIdentifyingFailed(this, e);
                         }
                     }
                     catch (Exception ex)

@@ -693,7 +693,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
         {
             string applicationName = GetApplicationName(args);
             string processName;
-            string refPid = string.Empty;
+            string holderName = string.Empty;
 
             // If AssemblyTitle was specified - 
             // start the logic for preventing starting two different Nokia care Suite apps
@@ -707,7 +707,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
                     {
                         if (!processName.Equals(string.Empty))
                         {
-                            refPid = processName;
+                            holderName = processName;
                         }
                         bool recoveryToolIsInstalled = IsRecoveryToolInstalled();
                         UserInteractionDialog.ChoiceSet choiceSet;
@@ -715,9 +715,9 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
                         if (recoveryToolIsInstalled)
                         {
                             choiceSet = UserInteractionDialog.ChoiceSet.OtherInstanceRecover;
-                            if (!refPid.Equals(string.Empty))
+                            if (!holderName.Equals(string.Empty))
                             {
-                                dialogMessage = string.Format(Resources.ServiceToolApplicationInitializationErrorAnotherApplicationRunningWithRecover, refPid);
+                                dialogMessage = string.Format(Resources.ServiceToolApplicationInitializationErrorAnotherApplicationRunningWithRecover, holderName);
                             }
                             else
                             {
@@ -727,9 +727,9 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
                         else
                         {
                             choiceSet = UserInteractionDialog.ChoiceSet.OtherInstanceAbort;
-                            if (!refPid.Equals(string.Empty))
+                            if (!holderName.Equals(string.Empty))
                             {
-                                dialogMessage = string.Format(Resources.ServiceToolApplicationInitializationErrorAnotherApplicationRunning, refPid);
+                                dialogMessage = string.Format(Resources.ServiceToolApplicationInitializationErrorAnotherApplicationRunning, holderName);
                             }
                             else
                             {
@@ -1019,20 +1019,20 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
 
                 ReadOnlyCollection<IDeviceSupportAccessor> deviceSupportAccessors;
                 this.SetDeviceSupportAccessors(out deviceSupportAccessors);
-                DeviceSupportAccessorProvider deviceSupportsAccessors = ApplicationContext.ApplicationCore.ServiceManager.GetService<DeviceSupportAccessorProvider>();
+                DeviceSupportAccessorProvider deviceSupportAccessorProvider = ApplicationContext.ApplicationCore.ServiceManager.GetService<DeviceSupportAccessorProvider>();
                 
                 // A null collection from SetDeviceSupportAccessors throws here and is wrapped as
                 // InitializationException; only ArgumentNullException and
                 // ArgumentOutOfRangeException are rethrown unwrapped.
                 foreach (IDeviceSupportAccessor deviceSupportAccessor in deviceSupportAccessors)
                 {
-                    deviceSupportsAccessors.Add(deviceSupportAccessor);
+                    deviceSupportAccessorProvider.Add(deviceSupportAccessor);
                 }
 
                 // The handler is attached before InitializeDeviceSupportAccessors, so failures
                 // raised during initialization are seen.
-                deviceSupportsAccessors.DeviceSupportAccessorInitialized += OnDeviceSupportAccessorInitialized;
-                deviceSupportsAccessors.InitializeDeviceSupportAccessors();
+                deviceSupportAccessorProvider.DeviceSupportAccessorInitialized += OnDeviceSupportAccessorInitialized;
+                deviceSupportAccessorProvider.InitializeDeviceSupportAccessors();
             }
             catch (ArgumentNullException)
             {

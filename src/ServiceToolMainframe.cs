@@ -1160,21 +1160,21 @@
                         {
                             this.MainframeController.ProductInfoController.ProductInformationUI.Dock = DockStyle.Fill;
 
-                            PlugInItem plugInItem =
+                            PlugInItem viewPlugInItem =
                             new PlugInItem(
                                 this.MainframeController.PlugInControl.PlugInManager,
                                 this.MainframeController.ProductInfoController.ProductInformationUI,
                                 true);
-                            plugInItem.Active = true;
-                            this.MainframeController.PlugInControl.PlugInManager.PlugIns.Add(plugInItem);
+                            viewPlugInItem.Active = true;
+                            this.MainframeController.PlugInControl.PlugInManager.PlugIns.Add(viewPlugInItem);
 
-                            PlugInItem plugInItem2 =
+                            PlugInItem controllerPlugInItem =
                             new PlugInItem(
                                 this.MainframeController.PlugInControl.PlugInManager,
                                 this.MainframeController.ProductInfoController,
                                 true);
-                            plugInItem2.Active = true;
-                            this.MainframeController.PlugInControl.PlugInManager.PlugIns.Add(plugInItem2);
+                            controllerPlugInItem.Active = true;
+                            this.MainframeController.PlugInControl.PlugInManager.PlugIns.Add(controllerPlugInItem);
 
 
                             this.paneWorkArea1.AddView(this.MainframeController.ProductInfoController.ProductInformationUI, 0);

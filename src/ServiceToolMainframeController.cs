@@ -1013,7 +1013,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
             try
             {
                 // A missing preference or missing event args is ignored.
-                if (this.OnNullableInputParamsOnPreferencedChanged(e))
+                if (this.IsPreferenceMissing(e))
                 {
                     return;
                 }
@@ -1054,7 +1054,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
                             // ExtractDataPackageSearchPaths; if parsing fails, no accessor is
                             // touched.
                             ReadOnlyCollection<string> dataPackageSearchDirectories = ExtractDataPackageSearchPaths(e.Preference.Value.ToString());
-                            this.OnPreferencedChangedToSearchPaths(accessorProvider, dataPackageSearchDirectories);
+                            this.OnPreferenceChangedToSearchPaths(accessorProvider, dataPackageSearchDirectories);
                         }
 
                         break;
@@ -1070,7 +1070,6 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
                         }
                         else
                         {
-                            // The argument passed here is not documented in what is shown.
                             CareSuiteTraceManager.DisableDiagnosticLogs(false);
                         }
 
@@ -1122,7 +1121,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
             }
         }
 
-        private void OnPreferencedChangedToSearchPaths(DeviceSupportAccessorProvider accessorProvider, ReadOnlyCollection<string> dataPackageSearchDirectories)
+        private void OnPreferenceChangedToSearchPaths(DeviceSupportAccessorProvider accessorProvider, ReadOnlyCollection<string> dataPackageSearchDirectories)
         {
             foreach (IDeviceSupportAccessor deviceSupportAccessor in accessorProvider.DeviceSupportAccessors)
             {
@@ -1141,7 +1140,7 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
             }
         }
 
-        private bool OnNullableInputParamsOnPreferencedChanged(PreferenceChangedEventArgs e)
+        private bool IsPreferenceMissing(PreferenceChangedEventArgs e)
         {
             return e == null || e.Preference == null;
         }        
