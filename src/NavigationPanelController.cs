@@ -802,6 +802,13 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
                 // prompt for the same device waits again unless it is current or the event is set
                 // again.
                 userInteractionSynchroniser.WaitOne();
+                if (pipeline.Device.State == DeviceState.Removed)
+                {
+                    // The phone was unplugged while its question waited: no question is raised,
+                    // and the step is let go so that its detection ends.
+                    e.SenderStep.UserInteractionHandled();
+                    return;
+                }
             }
 
             this.FireDeviceDetectionPendingUserInteraction(e);
@@ -967,8 +974,8 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI
                 lock (this.lockObject)
                 {
                     // The synchroniser is set before it is dropped with the device, so a handler
-                    // waiting on it goes on. A later device with no entry never waits in the
-                    // pending-interaction handler.
+                    // waiting on it goes on without a question. A later device with no entry never
+                    // waits in the pending-interaction handler.
                     AutoResetEvent userInteractionSynchroniser;
                     if (this.userInteractionSynchronisers.TryGetValue(e.Device, out userInteractionSynchroniser))
                     {

@@ -202,10 +202,13 @@ namespace Nokia.CareSuite.ServiceToolApplicationUI.Tests
             TestServiceTool.Run(PhoneOnUsb + "connection=Cable; port=4\n", tool =>
             {
                 NavigationPanelController navigation = tool.Controller.NavigationController;
+                DetectionStep step = null;
+                tool.Devices.DeviceDetectionPendingUserInteraction += (sender, e) => step = e.SenderStep;
                 Assert.True(Ui.WaitFor(() => navigation.CurrentDevice != null));
                 tool.ChangeDevices(PhoneOnUsb + Waiting);
                 Assert.False(Ui.WaitFor(() => Application.OpenForms.OfType<UserInteractionDialog>().Any(), 1000));
-                Assert.NotNull(Ui.Answer<UserInteractionDialog>(() => tool.ChangeDevices(PhoneOnUsb + "connection=Cable; port=4\n"), shown => Ui.Click(shown, "Cancel")));
+                Assert.Null(Ui.Answer<UserInteractionDialog>(() => tool.ChangeDevices(PhoneOnUsb + "connection=Cable; port=4\n"), shown => Ui.Click(shown, "Cancel")));
+                Assert.True(Ui.Field<ManualResetEvent>(step, "handled").WaitOne(0));
 
                 tool.ChangeDevices(PhoneOnUsb + Waiting);
                 Assert.False(Ui.WaitFor(() => Application.OpenForms.OfType<UserInteractionDialog>().Any(), 1000));
